@@ -1,0 +1,15 @@
+using System;
+
+namespace CallGuide.InformantAPI
+{
+  public class MetaItem
+  {
+    /// <summary>
+    /// Subclasses without their own Build fall back to ToString.
+    /// </summary>
+    public virtual String Build()
+    {
+      return ToString();
+    }
+  }
+}
