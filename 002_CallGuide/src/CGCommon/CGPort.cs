@@ -1,13 +1,13 @@
 using System;
 using System.Text;
 using System.Net.Sockets;
-using CallGuide.CGCommon;
+using ACE.CGCommon;
 using System.Threading;
-using CallGuide.InformantAPI;
+using ACE.InformantAPI;
 
 
 
-namespace CallGuide.CGCommon
+namespace ACE.CGCommon
 {
     //============================================================================
     public abstract class CGPort : CGThread

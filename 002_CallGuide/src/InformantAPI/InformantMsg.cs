@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System;
 
-namespace CallGuide.InformantAPI
+namespace ACE.InformantAPI
 {
   public class InformantMsg
   {

@@ -1,6 +1,6 @@
 using System;
 
-namespace CallGuide.InformantAPI
+namespace ACE.InformantAPI
 {
   public class MetaItem
   {

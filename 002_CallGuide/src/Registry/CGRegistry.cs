@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using CallGuide.CGCommon;
+using ACE.CGCommon;
 using System.Globalization;
 using Microsoft.Win32;
 using System.Linq;
 
-namespace CallGuide.Registry
+namespace ACE.Registry
 {
     public static class CGRegistry
     {

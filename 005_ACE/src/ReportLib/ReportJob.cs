@@ -4,8 +4,6 @@ using System.Linq;
 using ACE.CGCommon;
 using ACE.ReportProtocol;
 using ACE.InformantAPI;
-using ACE.ACEOidcProtocol;
-using ACE.ACEOidcClient;
 
 namespace ACE.ReportLib
 {

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Threading;
 
-namespace SYBEFEN.ReportGui
+namespace ACE.ReportGui
 {
   /// <summary>
   /// Extension methods for WPF elements.

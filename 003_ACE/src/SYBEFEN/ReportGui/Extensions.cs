@@ -2,7 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 
-namespace SYBEFEN.ReportGui
+namespace ACE.ReportGui
 {
   static class Extensions
   {

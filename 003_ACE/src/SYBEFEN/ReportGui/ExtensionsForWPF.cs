@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Forms;
 
-namespace SYBEFEN.ReportGui
+namespace ACE.ReportGui
 { 
   static class ExtensionsForWPF
   {

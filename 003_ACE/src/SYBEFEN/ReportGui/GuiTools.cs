@@ -6,12 +6,12 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using System.Collections.Generic;
 using System.Linq;
-using SYBEFEN.CGCommon;
-using SYBEFEN.ReportLib;
-using SYBEFEN.ReportGui.Properties;
+using ACE.CGCommon;
+using ACE.ReportLib;
+using ACE.ReportGui.Properties;
 
 
-namespace SYBEFEN.ReportGui
+namespace ACE.ReportGui
 {
   //******************************************************************
   //** Static class containing various GUI tools.

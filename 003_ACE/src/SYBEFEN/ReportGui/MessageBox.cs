@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace SYBEFEN.ReportGui
+namespace ACE.ReportGui
 {
     /// <summary>
     /// Wraps System.Windows.MessageBox so that the window behind the box is dimmed while the box is

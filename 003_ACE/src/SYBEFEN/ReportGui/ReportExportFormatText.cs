@@ -1,7 +1,7 @@
-using SYBEFEN.ReportLib;
-using SYBEFEN.ReportGui.Properties;
+using ACE.ReportLib;
+using ACE.ReportGui.Properties;
 
-namespace SYBEFEN.ReportGui
+namespace ACE.ReportGui
 {
     /// <summary>
     /// Describes one export format: its enum value, the display name shown to the user, and the

@@ -1,7 +1,7 @@
-using SYBEFEN.StatTools.CustomFilter;
-using SYBEFEN.ReportGui.Properties;
+using ACE.StatTools.CustomFilter;
+using ACE.ReportGui.Properties;
 
-namespace SYBEFEN.ReportGui
+namespace ACE.ReportGui
 {
     /// <summary>
     /// One row of the filter-parse lookup table, pairing a ParseReturnStatus from the CustomFilter

@@ -1,7 +1,7 @@
-using SYBEFEN.StatTools.CustomReport;
-using SYBEFEN.ReportGui.Properties;
+using ACE.StatTools.CustomReport;
+using ACE.ReportGui.Properties;
 
-namespace SYBEFEN.ReportGui
+namespace ACE.ReportGui
 {
     /// <summary>
     /// One row of the report-parse lookup table, pairing a ParseReturnStatus from the CustomReport

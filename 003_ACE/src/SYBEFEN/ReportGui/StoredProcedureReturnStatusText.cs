@@ -1,7 +1,7 @@
-using SYBEFEN.ReportLib;
-using SYBEFEN.ReportGui.Properties;
+using ACE.ReportLib;
+using ACE.ReportGui.Properties;
 
-namespace SYBEFEN.ReportGui
+namespace ACE.ReportGui
 {
     /// <summary>
     /// Turns the return status carried by a StoredProcedureException into a localized message for

@@ -12,12 +12,12 @@ using System.Windows.Interop;
 using ActiproSoftware.Windows.Controls.Docking;
 using Microsoft.Win32;
 
-using CallGuide.ReportLib;
-using CallGuide.ReportEngine;
+using ACE.ReportLib;
+using ACE.ReportEngine;
 
 #endregion
 
-namespace CallGuide.ReportGui.GuiControls
+namespace ACE.ReportGui.GuiControls
 {
     public partial class WorkspaceDefault : UserControl
     {

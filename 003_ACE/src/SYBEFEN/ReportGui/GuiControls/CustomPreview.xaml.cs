@@ -1,7 +1,7 @@
-using SYBEFEN.CGCommon;
-using SYBEFEN.ReportGui.Properties;
-using SYBEFEN.ReportLib;
-using SYBEFENClientLib;
+using ACE.CGCommon;
+using ACE.ReportGui.Properties;
+using ACE.ReportLib;
+using ACEClientLib;
 using System;
 using System.Linq;
 using System.Windows;
@@ -10,7 +10,7 @@ using System.Windows.Documents;
 using System.Windows.Markup;
 
 
-namespace SYBEFEN.ReportGui.GuiControls
+namespace ACE.ReportGui.GuiControls
 {
 
 

@@ -1,9 +1,9 @@
-using SYBEFEN.ReportGui.GuiControls;
-using SYBEFEN.ReportGui.Properties;
+using ACE.ReportGui.GuiControls;
+using ACE.ReportGui.Properties;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace SYBEFEN.ReportGui.GuiControls
+namespace ACE.ReportGui.GuiControls
 {
     public partial class DialogShowJobCommand : Window
     {

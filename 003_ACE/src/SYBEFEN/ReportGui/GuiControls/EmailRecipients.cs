@@ -1,6 +1,6 @@
 using System.Text.RegularExpressions;
 
-namespace SYBEFEN.ReportGui.GuiControls
+namespace ACE.ReportGui.GuiControls
 {
   /// <summary>
   /// Checks semicolon-separated recipient lists used for report e-mail delivery.

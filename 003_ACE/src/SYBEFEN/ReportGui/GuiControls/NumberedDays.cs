@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-namespace SYBEFEN.ReportGui.GuiControls
+namespace ACE.ReportGui.GuiControls
 {
   /// <summary>
   /// Parses a day-of-month list such as "1-3,7" into day numbers; the constructor throws on any

@@ -1,4 +1,4 @@
-namespace SYBEFEN.ReportGui.GuiControls
+namespace ACE.ReportGui.GuiControls
 {
   /// <summary>
   /// Pairs a display description with a language value for scheduled reports.
