@@ -205,6 +205,79 @@ namespace ACE.ReportLib
         }
 
         /// <summary>
+        /// The inverse of ToValueString and ToIntervalString: adds the value terms, then the
+        /// interval terms, that the strings hold. Names are looked up in terms; a name that is no
+        /// term there is left out.
+        /// </summary>
+        internal void AddTermsFromStrings(string valueString, string intervalString, List<Term> terms)
+        {
+            foreach (string termString in SplitEscaped(valueString, '~'))
+            {
+                List<string> parts = SplitEscaped(termString, ';');
+                FilterValuesTerm valuesTerm = new FilterValuesTerm();
+                valuesTerm.Term = terms.Find(t => t.DbName == parts[0]);
+                for (int i = 1; i < parts.Count; i++)
+                    valuesTerm.FilterValues.Add(Unescape(parts[i]));
+                if (valuesTerm.Term != null)
+                    FilterTerms.Add(valuesTerm);
+            }
+
+            string[] fields = intervalString.Split('~');
+            for (int i = 0; i + 3 < fields.Length; i += 4)
+            {
+                FilterIntervalTerm intervalTerm = new FilterIntervalTerm();
+                intervalTerm.Term = terms.Find(t => t.DbName == fields[i]);
+                intervalTerm.Include = fields[i + 1] == "1";
+                intervalTerm.LowerValue = fields[i + 2];
+                intervalTerm.UpperValue = fields[i + 3];
+                if (intervalTerm.Term != null)
+                    FilterTerms.Add(intervalTerm);
+            }
+        }
+
+        /// <summary>
+        /// Splits at the separators that no backslash escapes; the parts keep their escapes. An
+        /// empty text gives no parts.
+        /// </summary>
+        private static List<string> SplitEscaped(string text, char separator)
+        {
+            List<string> parts = new List<string>();
+            if (text == "")
+                return parts;
+
+            StringBuilder part = new StringBuilder();
+            for (int i = 0; i < text.Length; i++)
+            {
+                if (text[i] == '\\' && i + 1 < text.Length)
+                {
+                    part.Append(text[i]).Append(text[i + 1]);
+                    i++;
+                }
+                else if (text[i] == separator)
+                {
+                    parts.Add(part.ToString());
+                    part.Clear();
+                }
+                else
+                    part.Append(text[i]);
+            }
+            parts.Add(part.ToString());
+            return parts;
+        }
+
+        private static string Unescape(string text)
+        {
+            StringBuilder value = new StringBuilder();
+            for (int i = 0; i < text.Length; i++)
+            {
+                if (text[i] == '\\' && i + 1 < text.Length)
+                    i++;
+                value.Append(text[i]);
+            }
+            return value.ToString();
+        }
+
+        /// <summary>
         /// Takes at most noOfChars characters from startpos and returns the next start position.
         /// When startpos is past the end it gives an empty string, so it can be chained safely.
         /// </summary>
@@ -287,6 +360,18 @@ namespace ACE.ReportLib
             LastChangedTime = CGDateTime.DbDateTimeToDateTime(dbRow["last_changed_time"].ToString());
             Published = dbRow["published"].ToBool();
             PublishedAreas = new List<OrgArea>();
+        }
+
+        /// <summary>
+        /// A row of ReportFilterGetAll: the row above plus its terms (value_string, interval_string)
+        /// and published_areas (org area names joined by ","; an area the user has no access to gets
+        /// an OrgArea of its name alone).
+        /// </summary>
+        public NamedFilter(KeyValueList dbRow, DatabaseCache cache) : this(dbRow)
+        {
+            AddTermsFromStrings(dbRow["value_string"].ToString(), dbRow["interval_string"].ToString(), cache.AllTerms);
+            foreach (string name in dbRow["published_areas"].ToString().Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                PublishedAreas.Add(cache.ReportAccessAreas.Find(a => a.DbName == name) ?? new OrgArea(name, name));
         }
 
         public override Filter Clone()

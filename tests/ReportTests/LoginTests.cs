@@ -1,0 +1,103 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using ACE.Crypto;
+using ACE.Registry;
+using ACE.ReportLib;
+using ACE.ReportProtocol;
+using Microsoft.Win32;
+using Xunit;
+
+namespace ACE.Tests
+{
+    /// <summary>
+    /// The login dialog's jobs: connect and log in, a refused password, the password change, and
+    /// a connection whose server does not answer.
+    /// </summary>
+    [Collection("server")]
+    public class LoginTests
+    {
+        private readonly ServerFixture server;
+
+        public LoginTests(ServerFixture server)
+        {
+            this.server = server;
+        }
+
+        [Fact]
+        public void LoginFillsTheCacheWithTheUsersRightsAndAreas()
+        {
+            Assert.Equal("anna", server.User.UserName);
+            Assert.True(DbPort.DbCache.AccessFunctions.HasAccessFunction(AccessRight.modify, "statReport"));
+            Assert.True(DbPort.DbCache.AccessFunctions.HasAccessFunction(AccessRight.USER, "reportToFile"));
+            Assert.False(DbPort.DbCache.AccessFunctions.HasAccessFunction(AccessRight.modify, "reportToFile"));
+            OrgArea sales = DbPort.DbCache.ReportAccessAreas.Find(o => o.GuiName == "Sales");
+            Assert.True(sales.HasOrgAreaAccess);
+            Assert.Equal(new[] { "North", "South" }, sales.SubAreas.ConvertAll(s => s.GuiName));
+            Assert.Equal(366, DbPort.DbCache.GlobalParams.AsInt("reportMaxDaysAllowed"));
+        }
+
+        [Fact]
+        public void WrongPasswordIsRefused()
+        {
+            LoginException refused = Assert.Throws<LoginException>(() => server.LogIn("anna", "wrong"));
+            Assert.Equal(LoginException.ERROR_NUM_passwordNotAccepted, refused.ErrorCode);
+        }
+
+        [Fact]
+        public void PasswordChangeIsStoredAndTheOldPasswordNoLongerCounts()
+        {
+            server.LogIn("bert", "secret2");
+            try
+            {
+                Assert.Equal("ok", ChangePassword("secret2", "other22").Result);
+                Assert.Equal("invalidCurrentPassword", ChangePassword("secret2", "third33").Result);
+                Assert.Throws<LoginException>(() => server.LogIn("bert", "secret2"));
+                server.LogIn("bert", "other22");
+            }
+            finally
+            {
+                server.LogIn(ServerFixture.UserName, ServerFixture.Password);
+            }
+        }
+
+        [Fact]
+        public void ConnectionWithNoServerFailsWithItsNumber()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+
+            using (RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\ACE\Connections\nothing"))
+            {
+                using (RegistryKey endpoint = key.CreateSubKey("127.0.0.1"))
+                    endpoint.SetValue("Port", port, RegistryValueKind.DWord);
+                try
+                {
+                    LoginException failed = Assert.Throws<LoginException>(() => server.User.ConnectSrv(new Connection(key, "nothing"), "report", "ACE Report"));
+                    Assert.Equal(LoginException.ERROR_NUM_failedToConnectToAgentServer, failed.ErrorCode);
+                }
+                finally
+                {
+                    // The dropped link's last events are let through before the link is made again.
+                    Thread.Sleep(500);
+                    server.Connect();
+                }
+            }
+        }
+
+        /// <summary>
+        /// What DialogChangePwd sends: both passwords encrypted with the server's key.
+        /// </summary>
+        private ChangePasswordReply ChangePassword(string current, string changed)
+        {
+            RSACrypto crypto = new RSACrypto(server.User.publicKey);
+            Encoding latin1 = Encoding.GetEncoding(28591);
+            ChangePasswordReq msg = new ChangePasswordReq(crypto.Encrypt(latin1.GetBytes(current)), crypto.Encrypt(latin1.GetBytes(changed)));
+            return (ChangePasswordReply)server.User.SrvPort.sendAndWait(msg);
+        }
+    }
+}
