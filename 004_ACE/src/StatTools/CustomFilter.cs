@@ -144,6 +144,12 @@ namespace ACE.StatTools
 			noStoredProcedure,		//2
 			incorrectStoredProcedure,//3
 			noFilterValues,			//4
+
+			// The names the status texts use.
+			OtherError = otherError,
+			NoStoredProcedure = noStoredProcedure,
+			IncorrectStoredProcedure = incorrectStoredProcedure,
+			NoFilterValues = noFilterValues,
 		}
 	}
 }

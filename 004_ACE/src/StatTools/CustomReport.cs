@@ -315,7 +315,17 @@ namespace ACE.StatTools
 			incorrectStatCollection,//5
 			incorrectFormulas,      //6
 			incorrectGrouping,		//7
-			incorrectTerm			//8
+			incorrectTerm,			//8
+
+			// The names the status texts use.
+			OtherError = otherError,
+			NoFileNameSet = noFileNameSet,
+			NotAReport = notAReport,
+			NotACustomReport = notACustomReport,
+			IncorrectStatCollection = incorrectStatCollection,
+			IncorrectFormulas = incorrectFormulas,
+			IncorrectGrouping = incorrectGrouping,
+			IncorrectTerm = incorrectTerm
 		}
 
 	}
