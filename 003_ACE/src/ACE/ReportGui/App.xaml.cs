@@ -102,7 +102,7 @@ namespace ACE.ReportGui
         {
             if (!batchMode)
             {
-                MessageBox.Show(errorMessage, "", MessageBoxButton.OK, MessageBoxImage.Error);
+                System.Windows.MessageBox.Show(errorMessage, "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             else
             {

@@ -9,7 +9,7 @@ using ACE.CGCommon;
 using ACE.ReportEngine;
 using ACE.ReportGui.Properties;
 using ACE.ReportLib;
-using ACE.ReportLib.DbPort;
+using static ACE.ReportLib.DbPort;
 using ACE.StatTools;
 
 using System.Text;

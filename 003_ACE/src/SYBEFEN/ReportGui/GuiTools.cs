@@ -140,7 +140,7 @@ namespace ACE.ReportGui
     //****************************************************************
     //** Quote underscore character of string.
     //****************************************************************
-    public static string ContentQuoteUnderscore(string s)
+    public static string ContentQuoteUnderscore(this string s)
     {
       // Doubling underscores keeps them literal in WPF content, where a single one marks an access
       // key.
@@ -176,7 +176,7 @@ namespace ACE.ReportGui
       listbox.ScrollIntoView(listbox.Items[listbox.Items.Count - 1]);
     }
 
-    public static String StringListToString(List<String> strList, String delimiter)
+    public static String StringListToString(this List<String> strList, String delimiter)
     {
       StringBuilder sb = new StringBuilder();
       foreach (String s in strList)
@@ -193,7 +193,7 @@ namespace ACE.ReportGui
     /// Including renders "[T&gt;=lo] and [T&lt;=hi]"; excluding renders "[T&lt;lo] or [T&gt;hi]". A
     /// blank bound is omitted.
     /// </summary>
-    public static string FilterIntervalTermToString(FilterIntervalTerm term)
+    public static string FilterIntervalTermToString(this FilterIntervalTerm term)
     {
       String ineq1 = "<";
       String ineq2 = ">";

@@ -1,4 +1,4 @@
-using ACE.StatTools.CustomFilter;
+using static ACE.StatTools.CustomFilter;
 using ACE.ReportGui.Properties;
 
 namespace ACE.ReportGui

@@ -1,4 +1,4 @@
-using ACE.StatTools.CustomReport;
+using static ACE.StatTools.CustomReport;
 using ACE.ReportGui.Properties;
 
 namespace ACE.ReportGui

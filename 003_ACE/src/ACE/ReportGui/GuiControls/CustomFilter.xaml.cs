@@ -10,7 +10,7 @@ using ACE.CGCommon;
 using ACE.ReportEngine;
 using ACE.ReportGui.Properties;
 using ACE.ReportLib;
-using ACE.ReportLib.DbPort.DbCache;
+using static ACE.ReportLib.DbPort;
 using ReportLanguage = ACE.ReportGui.Properties.ReportLanguage;
 
 namespace ACE.ReportGui.GuiControls
@@ -1159,7 +1159,7 @@ namespace ACE.ReportGui.GuiControls
             int subAreaCnt = 0;
             // Read once per update from the access rights; it decides delete and save for system
             // filters.
-            bool canCreateReport = AccessFunctions.HasAccessFunction(AccessRight.statReportCreator, "statReport");
+            bool canCreateReport = DbCache.AccessFunctions.HasAccessFunction(AccessRight.statReportCreator, "statReport");
 
             foreach (FilterParam item in currentAllFilterParams)
             {

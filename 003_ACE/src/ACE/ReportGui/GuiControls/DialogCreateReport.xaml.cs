@@ -7,7 +7,6 @@ using System.Windows.Documents;
 
 using ACE.ReportLib;
 using GuiTools = ACE.ReportGui.GuiTools;
-using ACE.ReportLib.CollectionConfiguration;
 
 namespace ACE.ReportGui.GuiControls
 {
@@ -97,9 +96,8 @@ namespace ACE.ReportGui.GuiControls
       // check if user has the right to publish reports
       bool statReportAccessRight = DbPort.DbCache.AccessFunctions.HasAccessFunction( AccessRight.ReportDialog, "statReport");
 
-      // Always starts as personal, even when the report being edited is global; the global
-      // argument is not used here.
-      rbPersonal.IsChecked = true;
+      // Starts as the report is, if the user may make it global; personal for a new report.
+      (global && statReportAccessRight ? rbGlobal : rbPersonal).IsChecked = true;
 
       if (statReportAccessRight)
       {

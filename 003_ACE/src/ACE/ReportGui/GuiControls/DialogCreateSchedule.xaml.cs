@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 
 using ACE.ReportLib;
-using ACE.ReportLib.DbPort;
+using static ACE.ReportLib.DbPort;
 using ACE.ReportGui.Properties;
 
 using ACE.CGCommon;
@@ -128,6 +128,7 @@ namespace ACE.ReportGui.GuiControls
             // This is the default for a dialog with no filter settings. It is overwritten when
             // useFilterSettings is set.
             ReportJob.TimeUnit = report.DefaultTimeUnit;
+            ReportJob.TimePeriod = new PreviousTimePeriod(ReportJob.TimeUnit);
             ReportJob.GuiName = jobName;
 
             if (useFilterSettings)

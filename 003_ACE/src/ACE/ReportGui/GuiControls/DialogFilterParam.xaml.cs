@@ -1,5 +1,5 @@
 using ACE.ReportLib;
-using ACE.ReportLib.DbPort;
+using static ACE.ReportLib.DbPort;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -274,8 +274,9 @@ namespace ACE.ReportGui.GuiControls
                 filterParam.FilterValuesTerm.FilterValues.Clear();
                 // Only the selected items are saved. Clearing first and skipping labels that are
                 // already present keeps duplicate labels, for example a manually added value that
-                // repeats a listed one, from being stored twice.
-                foreach (MyListBoxItem item in lbFilterValues.SelectedItems)
+                // repeats a listed one, from being stored twice. An item scrolled out of view is
+                // selected in its IsSelected only, and one chosen by All in SelectedItems only.
+                foreach (MyListBoxItem item in lbFilterValues.SelectedItems.Cast<MyListBoxItem>().Union(currentListBoxItems.Where(i => i.IsSelected)))
                 {
                     if (filterParam.FilterValuesTerm.FilterValues.Find(s => s == item.Label) == null)
                     {

@@ -1343,7 +1343,7 @@ namespace ACE.ReportGui.GuiControls
 			else
 			{
 				InitVerifyFormulaControl();
-				trf.GroupFormulaCorrect = verifyFormulaControl.CheckFormula(trf.GroupFormula, FormulaType.DetailsFormula); 
+				trf.GroupFormulaCorrect = verifyFormulaControl.CheckFormula(trf.GroupFormula, FormulaType.Sum); 
 			}
 			if (trf.tokenizedTotalingFormula.HasInvalidTerm)
 			{
@@ -1353,7 +1353,7 @@ namespace ACE.ReportGui.GuiControls
 			else
 			{
 				InitVerifyFormulaControl();
-				trf.TotalingFormulaCorrect = verifyFormulaControl.CheckFormula(trf.TotalingFormula, FormulaType.DetailsFormula);
+				trf.TotalingFormulaCorrect = verifyFormulaControl.CheckFormula(trf.TotalingFormula, FormulaType.Total);
 			}
 			if (!trf.DataFormulaCorrect || !trf.GroupFormulaCorrect || !trf.TotalingFormulaCorrect)
 			{

@@ -9,7 +9,7 @@ using ACE.CGCommon;
 using ACE.Registry;
 using ACE.ReportGui.Properties;
 using ACE.ReportLib;
-using ACE.ReportLib.DbPort;
+using static ACE.ReportLib.DbPort;
 using ACE.StatTools;
 
 namespace ACE.ReportGui.GuiControls {

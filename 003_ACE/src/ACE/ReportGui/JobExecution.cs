@@ -1,0 +1,112 @@
+using System;
+using System.IO;
+using System.Windows;
+using ACE.CGCommon;
+using ACE.Registry;
+using ACE.ReportEngine;
+using ACE.ReportLib;
+
+namespace ACE.ReportGui
+{
+    /// <summary>
+    /// The batch mode (-job N): logs in with the command line's user, exports job N's report into
+    /// the working folder (-folder) and shuts the application down. A failure throws; App turns a
+    /// CGException's ErrorCode into the exit code. Only RunJob touches WPF.
+    /// </summary>
+    public static class JobExecution
+    {
+        public static void RunJob()
+        {
+            ReportUser currentUser = ReportUser.CurrentUser;
+            int jobId = currentUser.JobInfo.JobId;
+            LogHandler.Log("JobExecution", "RunJob", "Run job [jobId, folder]", jobId, ReportCommandLine.Folder);
+
+            // As DialogLogin: the connection named by -c, else the default one. Login has nothing
+            // to wait for without single sign-on, so it completes here.
+            Connection connection = CGRegistry.Connections.AllConnections.Find(c => c.Name == ReportCommandLine.ConnectionAddress) ?? CGRegistry.Connections.DefaultConnection;
+            currentUser.ConnectSrv(connection, "report", "ACE Report");
+            LoginHint hint = currentUser.Login(ReportCommandLine.UserName, ReportCommandLine.Password, currentUser.LangName).GetAwaiter().GetResult();
+            if (hint.ErrorCode != 0)
+                LogHandler.Log("JobExecution", "RunJob", "Login hint [code]", hint.ErrorCode);
+
+            ReportJob job = FindJob(jobId);
+            ExportParameters export = job.ExportParameters;
+            string dir = ExportDir(job, ReportCommandLine.Folder, DateTime.Now);
+            if (dir != "")
+                Directory.CreateDirectory(dir);
+
+            CrystalControl crc = new CrystalControl();
+            crc.Report = job.Report;
+            crc.ReportParameters = MakeReportParameters(job);
+            crc.ReportFormat = export.Format;
+            crc.ReportExportDir = dir;
+            crc.ReportExportFile = ExportFile(job);
+            try
+            {
+                crc.ExportReport();
+            }
+            finally
+            {
+                crc.ShutDown(null, null);
+            }
+            LogHandler.Log("JobExecution", "RunJob", "Job exported [job, file]", job.GuiName, crc.ReportExportDir + crc.ReportExportFile);
+
+            // No code in the client sends mail: the file stays in the working folder.
+            if (export is EmailExportParameters)
+                LogHandler.Log("JobExecution", "RunJob", "Mail not sent by the client [to]", (export as EmailExportParameters).EmailToList);
+
+            Application.Current.Shutdown();
+        }
+
+        /// <summary>
+        /// The job of the id among the jobs loaded at login (DbCache.AllJobs).
+        /// </summary>
+        public static ReportJob FindJob(int jobId)
+        {
+            ReportJob job = DbPort.DbCache.AllJobs.Find(j => j.Id == jobId);
+            if (job == null)
+                throw new ReportException("JobExecution", "FindJob", "Job " + jobId + " not found");
+            return job;
+        }
+
+        /// <summary>
+        /// The job's time unit, period, filter and comment, as the filter panel gives them to the
+        /// report control.
+        /// </summary>
+        public static ReportParameters MakeReportParameters(ReportJob job)
+        {
+            ReportParameters reportParameters = new ReportParameters();
+            reportParameters.TimeUnit = job.TimeUnit;
+            reportParameters.TimePeriod = job.TimePeriod;
+            reportParameters.FilterSettings = job.Filter;
+            reportParameters.Comment = job.Comment;
+            return reportParameters;
+        }
+
+        /// <summary>
+        /// The working folder; for a file export the folder of the run date (yyyyMMdd) or the
+        /// job's folder name below it. It ends with a separator (ExportReport adds none), unless
+        /// it is empty.
+        /// </summary>
+        public static string ExportDir(ReportJob job, string folder, DateTime runTime)
+        {
+            FileExportParameters fileExport = job.ExportParameters as FileExportParameters;
+            string dir = folder;
+            if (fileExport != null && fileExport.FileDirType == ReportExportFileDirType.DATE)
+                dir = Path.Combine(folder, CGDateTime.DateTimeToDbShortDate(runTime));
+            else if (fileExport != null)
+                dir = Path.Combine(folder, fileExport.FileDirName);
+            return dir == "" || dir.EndsWith(Path.DirectorySeparatorChar.ToString()) ? dir : dir + Path.DirectorySeparatorChar;
+        }
+
+        /// <summary>
+        /// The file export's file name, else the job's name, with the format's extension.
+        /// </summary>
+        public static string ExportFile(ReportJob job)
+        {
+            FileExportParameters fileExport = job.ExportParameters as FileExportParameters;
+            string name = fileExport != null && fileExport.FileName != "" ? fileExport.FileName : job.GuiName;
+            return name + "." + ReportExportFormatText.MapToExtension(job.ExportParameters.Format);
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using System;
+using System.IO;
+using System.Linq;
+using ACE.ReportGui;
+using ACE.ReportLib;
+using Xunit;
+
+namespace ACE.Tests
+{
+    /// <summary>
+    /// The batch mode's library part: the job found by its id among the jobs of the login, and
+    /// the report parameters and export place made from it.
+    /// </summary>
+    [Collection("server")]
+    public class JobExecutionTests
+    {
+        private readonly ServerFixture server;
+
+        public JobExecutionTests(ServerFixture server)
+        {
+            this.server = server;
+        }
+
+        [Fact]
+        public void JobIsFoundByIdAndGivesItsReportParameters()
+        {
+            ReportJob job = new ReportJob();
+            job.Report = DbPort.DbCache.AllStdReports.First(r => r.GuiName == "Agent calls");
+            job.TimeUnit = job.Report.DefaultTimeUnit;
+            job.TimePeriod = new AbsoluteTimePeriod(job.TimeUnit, "20240304-20240305");
+            job.Filter = DbPort.DbCache.AllFilters.Find(f => f.GuiName == "Support only");
+            job.Comment = "Batch";
+            job.GuiName = "Test batch job";
+            job.ExportParameters = new FileExportParameters { Format = ReportExportFormat.Pdf, FileDirType = ReportExportFileDirType.JOB, FileDirName = "calls", FileName = "answered" };
+            job.SaveToDb();
+            try
+            {
+                DbPort.DbCache.GetReportJobs();
+                ReportJob loaded = JobExecution.FindJob(job.Id);
+                Assert.NotSame(job, loaded);
+                Assert.Same(job.Report, loaded.Report);
+
+                ReportParameters parameters = JobExecution.MakeReportParameters(loaded);
+                Assert.Same(job.TimeUnit, parameters.TimeUnit);
+                Assert.Equal("20240304-20240305", parameters.TimePeriod.ToAbsoluteTimePeriod());
+                Assert.Same(job.Filter, parameters.FilterSettings);
+                Assert.Equal("Batch", parameters.Comment);
+
+                Assert.Equal(Path.Combine("out", "calls") + Path.DirectorySeparatorChar, JobExecution.ExportDir(loaded, "out", DateTime.Now));
+                Assert.Equal("answered.pdf", JobExecution.ExportFile(loaded));
+                Assert.Throws<ReportException>(() => JobExecution.FindJob(-1));
+            }
+            finally
+            {
+                job.DeleteAndSave();
+            }
+        }
+    }
+}
