@@ -1,9 +1,9 @@
 // Stand-in for the report engine: the report document and what hangs from it (formula fields,
 // groups, sections, areas, report objects, database tables). It reads no report file format:
 // setting FileName only checks that the file is there and keeps the path, so a loaded document has
-// empty collections. It keeps what the caller sets (title, formulas, section and object formats,
-// log-on info, record selection, data source), answers HasRecords from the data it was given and
-// exports that data as text to the file asked for.
+// empty collections (a formula looked up by name is added). It keeps what the caller sets (title,
+// formulas, section and object formats, log-on info, record selection, data source), answers
+// HasRecords from the data it was given and exports that data as text to the file asked for.
 
 using System;
 using System.Collections.Generic;
