@@ -65,7 +65,8 @@ namespace ACE.Tests
             Term agent = DbPort.DbCache.AllTerms.Find(t => t.DbName == "agent_name");
             TimePeriod period = new PreviousTimePeriod(DatabaseCache.TimeUnits.Day);
             Assert.Equal(new[] { "bert", "carl", "dora" }, agent.FilterGetValueSet(new List<string> { "Support" }, new List<string>(), period, "now"));
-            Assert.Equal(new[] { "anna" }, agent.FilterGetValueSet(new List<string> { "Sales" }, new List<string>(), period, "now"));
+            // No sub area list, as the panel passes it for a report without a sub area term.
+            Assert.Equal(new[] { "anna" }, agent.FilterGetValueSet(new List<string> { "Sales" }, null, period, "now"));
             Assert.Equal(new[] { "erik" }, agent.FilterGetValueSet(new List<string> { "Sales" }, new List<string> { "South" }, period, "ever"));
         }
 

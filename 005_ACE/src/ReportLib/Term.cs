@@ -74,9 +74,12 @@ namespace ACE.ReportLib
 
         /// <summary>
         /// Joins the values with "~", escaping "\\" and "~" as Filter.ToValueStringOrgArea does.
+        /// No list (a report without a sub area term) joins to "".
         /// </summary>
         private static string JoinValues(List<string> values)
         {
+            if (values == null)
+                return "";
             List<string> escaped = new List<string>();
             foreach (string value in values)
                 escaped.Add(value.Replace("\\", "\\\\").Replace("~", "\\~"));
