@@ -26,29 +26,37 @@ namespace ACE.ReportGui
             Connection connection = CGRegistry.Connections.AllConnections.Find(c => c.Name == ReportCommandLine.ConnectionAddress) ?? CGRegistry.Connections.DefaultConnection;
             currentUser.ConnectSrv(connection, "report", "ACE Report");
             LoginHint hint = currentUser.Login(ReportCommandLine.UserName, ReportCommandLine.Password, currentUser.LangName).GetAwaiter().GetResult();
-            if (hint.ErrorCode != 0)
+            if (hint.ErrorCode != CGException.ERROR_NUM_unCategorized)
                 LogHandler.Log("JobExecution", "RunJob", "Login hint [code]", hint.ErrorCode);
 
             ReportJob job = FindJob(jobId);
             ExportParameters export = job.ExportParameters;
             string dir = ExportDir(job, ReportCommandLine.Folder, DateTime.Now);
-            if (dir != "")
-                Directory.CreateDirectory(dir);
 
+            // The run is written to the job's log: started, then finished or failed.
+            DbPort.RptSrvLogAdd(job.Id, JobLogEventType.started, true, "");
             CrystalControl crc = new CrystalControl();
-            crc.Report = job.Report;
-            crc.ReportParameters = MakeReportParameters(job);
-            crc.ReportFormat = export.Format;
-            crc.ReportExportDir = dir;
-            crc.ReportExportFile = ExportFile(job);
             try
             {
+                if (dir != "")
+                    Directory.CreateDirectory(dir);
+                crc.Report = job.Report;
+                crc.ReportParameters = MakeReportParameters(job);
+                crc.ReportFormat = export.Format;
+                crc.ReportExportDir = dir;
+                crc.ReportExportFile = ExportFile(job);
                 crc.ExportReport();
+            }
+            catch (Exception e)
+            {
+                DbPort.RptSrvLogAdd(job.Id, JobLogEventType.failed, false, e.Message);
+                throw;
             }
             finally
             {
                 crc.ShutDown(null, null);
             }
+            DbPort.RptSrvLogAdd(job.Id, JobLogEventType.finished, true, crc.ReportExportDir + crc.ReportExportFile);
             LogHandler.Log("JobExecution", "RunJob", "Job exported [job, file]", job.GuiName, crc.ReportExportDir + crc.ReportExportFile);
 
             // No code in the client sends mail: the file stays in the working folder.

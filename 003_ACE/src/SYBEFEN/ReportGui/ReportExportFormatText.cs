@@ -48,6 +48,7 @@ namespace ACE.ReportGui
             new ReportExportFormatTextMapping(ReportExportFormat.HTML, ReportLanguage.REPORT_EXPORT_FORMAT_HTM_TEXT, "htm"),
             new ReportExportFormatTextMapping(ReportExportFormat.XML, ReportLanguage.REPORT_EXPORT_FORMAT_XML_TEXT, "xml"),
             new ReportExportFormatTextMapping(ReportExportFormat.ExcelMacroEnabled, ReportLanguage.REPORT_EXPORT_FORMAT_XLSM_TEXT, "xlsm"),
+            new ReportExportFormatTextMapping(ReportExportFormat.REBUILD, ReportLanguage.REPORT_EXPORT_FORMAT_RPT_TEXT, "rpt"),
         };
 
         /// <summary>

@@ -96,8 +96,9 @@ namespace ACE.ReportGui.GuiControls
       // check if user has the right to publish reports
       bool statReportAccessRight = DbPort.DbCache.AccessFunctions.HasAccessFunction( AccessRight.ReportDialog, "statReport");
 
-      // Starts as the report is, if the user may make it global; personal for a new report.
-      (global && statReportAccessRight ? rbGlobal : rbPersonal).IsChecked = true;
+      // Always starts as personal, even when the report being edited is global; the global
+      // argument is not used here.
+      rbPersonal.IsChecked = true;
 
       if (statReportAccessRight)
       {

@@ -274,9 +274,8 @@ namespace ACE.ReportGui.GuiControls
                 filterParam.FilterValuesTerm.FilterValues.Clear();
                 // Only the selected items are saved. Clearing first and skipping labels that are
                 // already present keeps duplicate labels, for example a manually added value that
-                // repeats a listed one, from being stored twice. An item scrolled out of view is
-                // selected in its IsSelected only, and one chosen by All in SelectedItems only.
-                foreach (MyListBoxItem item in lbFilterValues.SelectedItems.Cast<MyListBoxItem>().Union(currentListBoxItems.Where(i => i.IsSelected)))
+                // repeats a listed one, from being stored twice.
+                foreach (MyListBoxItem item in lbFilterValues.SelectedItems)
                 {
                     if (filterParam.FilterValuesTerm.FilterValues.Find(s => s == item.Label) == null)
                     {

@@ -38,7 +38,8 @@ namespace ACE.ReportGui.GuiControls
     {
       InitializeComponent();
       this.filterParams = filterParams;
-      previousFilter = previous;
+      // The filter list holds copies: the save is made over the cached filter they copy.
+      previousFilter = (previous.Original as NamedFilter) ?? previous;
       Init(previous.GuiName, previous.InfoText, owner);
     }
 

@@ -313,8 +313,6 @@ namespace ACE.ReportGui.GuiControls
 
         private void cbEnabled_Click(object sender, RoutedEventArgs e)
         {
-            // The clicked row becomes the current job first.
-            dgJobs.SelectedItem = (sender as FrameworkElement).DataContext;
             // Only switching a job on requires it to be complete. Switching it off is always
             // allowed.
             if (!currentJob.Schedule.ScheduleEnabled && !currentJob.Complete)
