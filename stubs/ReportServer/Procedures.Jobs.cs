@@ -197,6 +197,45 @@ namespace ACE.ReportServer
         }
 
         /// <summary>
+        /// 1 job_id, 2 event_type, 3 job_status 1/0, 4 event_text: a row of the job's log, written by
+        /// the batch run. A started run is in progress; a finished or failed one ends it.
+        /// </summary>
+        [StoredProc]
+        private StoredProcedureReturnStatus RptSrvLogAdd()
+        {
+            XElement job = JobRow(Int(1));
+            if (job == null)
+                return JobDoesNotExist;
+            JobLogEventType eventType;
+            if (!Enum.TryParse(Str(2), out eventType))
+                return OtherError;
+
+            Insert("job_log", new
+            {
+                id = NextId("job_log", "id"),
+                job_id = Int(1),
+                job_gui_description = Column(job, "job_gui_description"),
+                event_type = eventType.ToString(),
+                event_time = Now,
+                job_status = Int(3),
+                event_text = Str(4),
+                agent_name = AgentName
+            });
+            if (eventType == JobLogEventType.started)
+            {
+                job.SetAttributeValue("in_progress", "1");
+                job.SetAttributeValue("manual_start_pending", "0");
+            }
+            else if (eventType != JobLogEventType.manualStart)
+            {
+                job.SetAttributeValue("in_progress", "0");
+                job.SetAttributeValue("last_stop_time", Now);
+                job.SetAttributeValue("job_status", Int(3).ToString());
+            }
+            return ok;
+        }
+
+        /// <summary>
         /// 1 job_id, 2 org area gui descriptions ("~" joined, "\" escaped): the agents with a
         /// statistics user that reach every one of the areas.
         /// </summary>

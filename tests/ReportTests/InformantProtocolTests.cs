@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -55,6 +54,9 @@ namespace ACE.Tests
         Assert.Equal(sent[i].Data.Select(item => item.GetType()), received[i].Data.Select(item => item.GetType()));
     }
 
+    /// <summary>
+    /// One byte a read also splits each multi-byte UTF-8 character of Text between reads.
+    /// </summary>
     [Fact]
     public void MessageFedOneByteAtATimeReadsBackEqual()
     {
@@ -62,16 +64,6 @@ namespace ACE.Tests
       Feed(Encoding.UTF8.GetBytes(msg.ToString()).Select(b => new[] { b }));
       AssertReadBack(msg);
       Assert.Equal(Text, ((MetaList)received[0].Data[1])[1].ToString());
-    }
-
-    [Fact]
-    public void Utf8CharacterSplitBetweenReadsReadsBackEqual()
-    {
-      InformantMsg msg = BuildMessage();
-      byte[] bytes = Encoding.UTF8.GetBytes(msg.ToString());
-      int split = Array.IndexOf(bytes, (byte)0xE2) + 1;  // inside the euro sign
-      Feed(new[] { bytes.Take(split).ToArray(), bytes.Skip(split).ToArray() });
-      AssertReadBack(msg);
     }
 
     [Fact]

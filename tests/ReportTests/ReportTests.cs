@@ -53,6 +53,7 @@ namespace ACE.Tests
             Assert.Equal(new[] { "support" }, loaded.PublishedAreas.Select(a => a.DbName));
             Assert.Equal("anna", loaded.CreatorAgentName);
             TailoredReportSimpleFormula simple = (TailoredReportSimpleFormula)loaded.Formulas[0];
+            Assert.Equal("{calls_answered}/{calls_offered}", simple.SimpleFormulaParser.InternalRepresentation);
             Assert.Equal("{Answered calls}/{Offered calls}", simple.SimpleFormulaParser.ExternalRepresentation);
             Assert.Equal("percent", simple.FormulaFormat.DbName);
             TailoredReportComplexFormula complex = (TailoredReportComplexFormula)loaded.Formulas[1];

@@ -283,6 +283,20 @@ namespace ACE.ReportLib
 
         // -------------------------------------------------------------------------------------------
 
+        public static void RptSrvLogAdd(int job_id, JobLogEventType eventType, bool jobStatus, string eventText)
+        {
+            CallSpMsg spLogAdd = new CallSpMsg("RptSrvLogAdd");
+
+            spLogAdd.Params.Add(new Num(job_id));
+            spLogAdd.Params.Add(new Literal(eventType.ToString()));
+            spLogAdd.Params.Add(new Num(jobStatus ? 1 : 0));
+            spLogAdd.Params.Add(new Literal(eventText));
+
+            RunSp(spLogAdd);
+        }
+
+        // -------------------------------------------------------------------------------------------
+
         public static void RptSrvJobEnableSchedule(int job_id, bool schedule_enabled, DateTime? nextStartTime)
         {
             // The schedule flag goes to the procedure as 1 or 0.
