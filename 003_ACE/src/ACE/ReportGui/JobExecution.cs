@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net.Mail;
 using System.Windows;
 using ACE.CGCommon;
 using ACE.Registry;
@@ -10,7 +11,8 @@ namespace ACE.ReportGui
 {
     /// <summary>
     /// The batch mode (-job N): logs in with the command line's user, exports job N's report into
-    /// the working folder (-folder) and shuts the application down. A failure throws; App turns a
+    /// the working folder (-folder), mails it for an e-mail job, writes the job's log and shuts the
+    /// application down. A failure throws; App turns a
     /// CGException's ErrorCode into the exit code. Only RunJob touches WPF.
     /// </summary>
     public static class JobExecution
@@ -46,6 +48,8 @@ namespace ACE.ReportGui
                 crc.ReportExportDir = dir;
                 crc.ReportExportFile = ExportFile(job);
                 crc.ExportReport();
+                if (export is EmailExportParameters)
+                    SendMail(job, export as EmailExportParameters, crc.ReportExportDir + crc.ReportExportFile);
             }
             catch (Exception e)
             {
@@ -59,11 +63,25 @@ namespace ACE.ReportGui
             DbPort.RptSrvLogAdd(job.Id, JobLogEventType.finished, true, crc.ReportExportDir + crc.ReportExportFile);
             LogHandler.Log("JobExecution", "RunJob", "Job exported [job, file]", job.GuiName, crc.ReportExportDir + crc.ReportExportFile);
 
-            // No code in the client sends mail: the file stays in the working folder.
-            if (export is EmailExportParameters)
-                LogHandler.Log("JobExecution", "RunJob", "Mail not sent by the client [to]", (export as EmailExportParameters).EmailToList);
-
             Application.Current.Shutdown();
+        }
+
+        /// <summary>
+        /// Sends the exported file to the job's recipients (";" separated) with its body text,
+        /// through the mail server of the program's configuration (system.net/mailSettings).
+        /// </summary>
+        private static void SendMail(ReportJob job, EmailExportParameters email, string file)
+        {
+            using (MailMessage mail = new MailMessage())
+            using (SmtpClient smtp = new SmtpClient())
+            {
+                foreach (string to in email.EmailToList.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                    mail.To.Add(to.Trim());
+                mail.Subject = job.GuiName;
+                mail.Body = email.EmailBodyText;
+                mail.Attachments.Add(new Attachment(file));
+                smtp.Send(mail);
+            }
         }
 
         /// <summary>
