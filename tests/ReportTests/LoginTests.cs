@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using ACE.Crypto;
 using ACE.Registry;
 using ACE.ReportLib;
@@ -64,6 +63,14 @@ namespace ACE.Tests
         }
 
         [Fact]
+        public void ConnectingAgainToTheSameServerKeepsTheNewLink()
+        {
+            server.Connect();
+            server.Connect();
+            Assert.Equal("anna", server.User.UserName);
+        }
+
+        [Fact]
         public void ConnectionWithNoServerFailsWithItsNumber()
         {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
@@ -82,8 +89,6 @@ namespace ACE.Tests
                 }
                 finally
                 {
-                    // The dropped link's last events are let through before the link is made again.
-                    Thread.Sleep(500);
                     server.Connect();
                 }
             }

@@ -61,9 +61,7 @@ namespace ACE.Tests
         }
 
         /// <summary>
-        /// Connects to the default connection and logs in as anna, as DialogLogin does. The client
-        /// port does not survive a second connect to the same host soon after the first (the old
-        /// link's late disconnect event closes the new one), so tests log in again with LogIn.
+        /// Connects to the default connection and logs in as anna, as DialogLogin does.
         /// </summary>
         public void Connect()
         {

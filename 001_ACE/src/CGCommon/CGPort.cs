@@ -156,8 +156,8 @@ namespace ACE.CGCommon
         /// </summary>
         private void handleData(IAsyncResult ar)
         {
-            // This runs on an I/O callback thread, not the port thread; it only finishes the read
-            // and posts the real work to the port thread.
+            // This runs on the port thread, posted by the read's callback; it only finishes the
+            // read and posts the real work.
             if (stream == null) return;
             // A result from an older read is only logged and still processed.
             if (ar != latestAr)
@@ -260,8 +260,11 @@ namespace ACE.CGCommon
         {
             byte[] dataBuffer = new byte[buffersize];
             // The buffer is passed as async state so handleData can reach it without a shared
-            // field.
-            latestAr = stream.BeginRead(dataBuffer, 0, buffersize, handleData, dataBuffer);
+            // field. The callback is handled on the port thread, and only while the link it was
+            // started on is the current one: a closed link's read cannot tear down a newer link to
+            // the same host.
+            NetworkStream readStream = stream;
+            latestAr = stream.BeginRead(dataBuffer, 0, buffersize, ar => Post(new CGMsgHandler.EventMsg(() => { if (readStream == stream) handleData(ar); })), dataBuffer);
         }
 
         /// <summary>
