@@ -92,6 +92,7 @@ namespace ACE.Tests
                     server.Connect();
                 }
             }
+            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\ACE\Connections\nothing");
         }
 
         /// <summary>
