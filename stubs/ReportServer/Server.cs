@@ -73,16 +73,6 @@ namespace ACE.ReportServer
             return table;
         }
 
-        internal XElement Snapshot()
-        {
-            return new XElement(Data.Root);
-        }
-
-        internal void Restore(XElement snapshot)
-        {
-            Data = new XDocument(snapshot);
-        }
-
         /// <summary>
         /// Listens on 127.0.0.1; port 0 takes a free port, found in Port afterwards.
         /// </summary>

@@ -1,5 +1,6 @@
 // The stand-in for the report server: one client connection, its requests answered in order.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -43,9 +44,7 @@ namespace ACE.ReportServer
             {
                 lock (server.Lock)
                 {
-                    if (snapshot != null)
-                        server.Restore(snapshot);
-                    snapshot = null;
+                    Rollback();
                     if (counted)
                         server.ConnectedSessions--;
                     counted = false;
@@ -78,7 +77,7 @@ namespace ACE.ReportServer
                         case "transactionCommit":
                         case "transactionRollback": TransactionEnd(msg.Data.Name, request); break;
                         case "callStoredProc":
-                            foreach (MetaList reply in Procedures.Call(server, AgentName, msg))
+                            foreach (MetaList reply in CallInTransaction(request["transactionId"].ToString(), msg))
                                 Send(reply);
                             break;
                         default:
@@ -230,12 +229,13 @@ namespace ACE.ReportServer
         }
 
         /// <summary>
-        /// A transaction is a copy of the whole store, put back by a rollback.
+        /// A transaction keeps how to undo each change its procedures make to the store; a
+        /// rollback undoes them, newest first.
         /// </summary>
         private void TransactionBegin()
         {
             transactionId = (++transactionCount).ToString(CultureInfo.InvariantCulture);
-            snapshot = server.Snapshot();
+            undo = new List<Action>();
             KeyValueList kv = new KeyValueList();
             kv["result"] = new Identifier("ok");
             kv["transactionId"] = new Literal(transactionId);
@@ -246,17 +246,72 @@ namespace ACE.ReportServer
         {
             string id = request["transactionId"].ToString();
             string result = "transactionNotFound";
-            if (snapshot != null && id == transactionId)
+            if (undo != null && id == transactionId)
             {
                 if (name == "transactionRollback")
-                    server.Restore(snapshot);
-                snapshot = null;
+                    Rollback();
+                undo = null;
                 result = "ok";
             }
             KeyValueList kv = new KeyValueList();
             kv["result"] = new Identifier(result);
             kv["transactionId"] = new Literal(id);
             Send(new MetaList(name) { kv });
+        }
+
+        /// <summary>
+        /// Runs a procedure; one of the open transaction records how to undo its changes.
+        /// </summary>
+        private List<MetaList> CallInTransaction(string id, InformantMsg msg)
+        {
+            if (undo == null || id != transactionId)
+                return Procedures.Call(server, AgentName, msg);
+
+            server.Data.Changing += BeforeChange;
+            server.Data.Changed += AfterChange;
+            try
+            {
+                return Procedures.Call(server, AgentName, msg);
+            }
+            finally
+            {
+                server.Data.Changing -= BeforeChange;
+                server.Data.Changed -= AfterChange;
+            }
+        }
+
+        private void BeforeChange(object sender, XObjectChangeEventArgs e)
+        {
+            XElement element = sender as XElement;
+            XAttribute attribute = sender as XAttribute;
+            if (e.ObjectChange == XObjectChange.Remove && element != null)
+            {
+                XElement parent = element.Parent;
+                XNode previous = element.PreviousNode;
+                undo.Add(() => { if (previous != null) previous.AddAfterSelf(element); else parent.AddFirst(element); });
+            }
+            else if ((e.ObjectChange == XObjectChange.Remove || e.ObjectChange == XObjectChange.Value) && attribute != null)
+            {
+                XElement parent = attribute.Parent;
+                XName name = attribute.Name;
+                string value = attribute.Value;
+                undo.Add(() => parent.SetAttributeValue(name, value));
+            }
+        }
+
+        private void AfterChange(object sender, XObjectChangeEventArgs e)
+        {
+            if (e.ObjectChange == XObjectChange.Add && (sender is XElement || sender is XAttribute))
+                undo.Add(() => { if (sender is XNode) ((XNode)sender).Remove(); else ((XAttribute)sender).Remove(); });
+        }
+
+        private void Rollback()
+        {
+            if (undo == null)
+                return;
+            for (int i = undo.Count - 1; i >= 0; i--)
+                undo[i]();
+            undo = null;
         }
 
         private static int transactionCount;
@@ -267,6 +322,6 @@ namespace ACE.ReportServer
         private bool counted;
         private string timeStamp;
         private string transactionId;
-        private XElement snapshot;
+        private List<Action> undo;
     }
 }
