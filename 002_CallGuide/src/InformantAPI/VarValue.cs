@@ -98,7 +98,8 @@ namespace ACE.InformantAPI
     }
 
     /// <summary>
-    /// Written with a decimal point and no exponent, as the grammar allows.
+    /// Written in plain decimals, never with an exponent, as the grammar allows; a whole number
+    /// has no decimal point.
     /// </summary>
     public Num(double value) : base(value.ToString("0.################", CultureInfo.InvariantCulture))
     {

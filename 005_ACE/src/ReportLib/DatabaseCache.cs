@@ -141,22 +141,25 @@ namespace ACE.ReportLib
             AllJobs = jobs;
         }
 
+        /// <summary>
+        /// The org areas of a "," list of names (published_areas); an area the user has no access
+        /// to gets an OrgArea of its name alone.
+        /// </summary>
+        internal List<OrgArea> AreasFromNames(string names)
+        {
+            List<OrgArea> areas = new List<OrgArea>();
+            foreach (string name in names.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                areas.Add(ReportAccessAreas.Find(a => a.DbName == name) ?? new OrgArea(name, name));
+            return areas;
+        }
+
         private string MakeXmlSchema()
         {
             DataSet dataSet = new DataSet("StatRptDispatcher");
             DataTable dataTable = new DataTable("StatRptDispatcher");
             foreach (Term term in AllTerms)
-            {
-                Type dataType = typeof(string);
-                if (term.TermDatatype == TermDataType.Boolean)
-                    dataType = typeof(bool);
-                else if (term.TermDatatype == TermDataType.Int)
-                    dataType = typeof(int);
-                else if (term.TermDatatype == TermDataType.Double)
-                    dataType = typeof(double);
                 if (!dataTable.Columns.Contains(term.DbName))
-                    dataTable.Columns.Add(term.DbName, dataType);
-            }
+                    dataTable.Columns.Add(term.DbName, term.ValueType);
             dataSet.Tables.Add(dataTable);
 
             // Without the declaration (GetXmlSchema says utf-16), so the file it is written to

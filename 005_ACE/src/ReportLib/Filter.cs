@@ -364,14 +364,12 @@ namespace ACE.ReportLib
 
         /// <summary>
         /// A row of ReportFilterGetAll: the row above plus its terms (value_string, interval_string)
-        /// and published_areas (org area names joined by ","; an area the user has no access to gets
-        /// an OrgArea of its name alone).
+        /// and published_areas (org area names joined by ",").
         /// </summary>
         public NamedFilter(KeyValueList dbRow, DatabaseCache cache) : this(dbRow)
         {
             AddTermsFromStrings(dbRow["value_string"].ToString(), dbRow["interval_string"].ToString(), cache.AllTerms);
-            foreach (string name in dbRow["published_areas"].ToString().Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
-                PublishedAreas.Add(cache.ReportAccessAreas.Find(a => a.DbName == name) ?? new OrgArea(name, name));
+            PublishedAreas = cache.AreasFromNames(dbRow["published_areas"].ToString());
         }
 
         public override Filter Clone()

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
@@ -173,10 +172,7 @@ namespace ACE.ReportLib
                     if (valuesTerm == null || valuesTerm.FilterValues.Count == 0 || collection.Terms.Find(t => t.DbName == filterTerm.Term.DbName) == null)
                         continue;
 
-                    List<string> escaped = new List<string>();
-                    foreach (string value in valuesTerm.FilterValues)
-                        escaped.Add(value.Replace(@"\", @"\\").Replace("~", "\\~"));
-                    string paramOutput = string.Join("~", escaped);
+                    string paramOutput = Term.JoinValues(valuesTerm.FilterValues);
                     // Too long a list is sent as " ": the server then filters nothing.
                     if (paramOutput.Length > 8000)
                         paramOutput = " ";
@@ -219,13 +215,7 @@ namespace ACE.ReportLib
                         foreach (VarValue column in values)
                         {
                             Term term = collection.Terms.Find(t => t.DbName == column.ToString());
-                            Type type = typeof(string);
-                            if (term != null && term.TermDatatype == TermDataType.Int)
-                                type = typeof(int);
-                            else if (term != null && term.TermDatatype == TermDataType.Double)
-                                type = typeof(double);
-                            else if (term != null && term.TermDatatype == TermDataType.Boolean)
-                                type = typeof(bool);
+                            Type type = term == null ? typeof(string) : term.ValueType;
                             data.ResultSetMetaData.Add(new TableMetaData(column.ToString(), type.FullName));
                         }
                     }

@@ -303,8 +303,8 @@ namespace ACE.ReportLib
 
         internal override bool IsScheduledDay(DateTime day)
         {
-            // ScheduleWeekDays starts on Monday, DayOfWeek on Sunday.
-            return WeekDays.Contains((ScheduleWeekDays)(((int)day.DayOfWeek + 6) % 7));
+            // ScheduleWeekDays starts on Monday, as Week's day numbers do.
+            return WeekDays.Contains((ScheduleWeekDays)Week.DayOfWeekNumber(day));
         }
 
         internal override ScheduleDayType Clone()

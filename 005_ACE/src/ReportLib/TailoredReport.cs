@@ -59,20 +59,17 @@ namespace ACE.ReportLib
         }
 
         /// <summary>
-        /// A row of ReportTailoredGetAll. An area of published_areas the user has no access to
-        /// gets an OrgArea of its name alone.
+        /// A row of ReportTailoredGetAll.
         /// </summary>
         public TailoredReport(KeyValueList dbRow, DatabaseCache cache)
             : base(dbRow["report_id"].ToInt(), dbRow["gui_description"].ToString())
         {
             Formulas = new List<TailoredReportFormula>();
             Groupings = new List<Term>();
-            PublishedAreas = new List<OrgArea>();
             Global = dbRow["global"].ToBool();
             Builtin = dbRow["builtin"].ToBool();
             Published = dbRow["published"].ToBool();
-            foreach (string name in dbRow["published_areas"].ToString().Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
-                PublishedAreas.Add(cache.ReportAccessAreas.Find(a => a.DbName == name) ?? new OrgArea(name, name));
+            PublishedAreas = cache.AreasFromNames(dbRow["published_areas"].ToString());
             CreatorAgentName = dbRow["creator_agent_name"].ToString();
             CreateTime = CGDateTime.DbDateTimeToDateTime(dbRow["create_time"].ToString());
             LastChangingAgentName = dbRow["last_changed_agent_name"].ToString();

@@ -63,6 +63,23 @@ namespace ACE.ReportLib
         }
 
         /// <summary>
+        /// The .NET type of the term's values in a result table: bool, int, double, else string.
+        /// </summary>
+        internal System.Type ValueType
+        {
+            get
+            {
+                if (TermDatatype == TermDataType.Boolean)
+                    return typeof(bool);
+                if (TermDatatype == TermDataType.Int)
+                    return typeof(int);
+                if (TermDatatype == TermDataType.Double)
+                    return typeof(double);
+                return typeof(string);
+            }
+        }
+
+        /// <summary>
         /// The values this term takes in the given areas: "now" those of the current configuration,
         /// "ever" also the historic ones. The area lists go to the server joined as filter value
         /// strings; the period has no part in the server's answer.
@@ -76,7 +93,7 @@ namespace ACE.ReportLib
         /// Joins the values with "~", escaping "\\" and "~" as Filter.ToValueStringOrgArea does.
         /// No list (a report without a sub area term) joins to "".
         /// </summary>
-        private static string JoinValues(List<string> values)
+        internal static string JoinValues(List<string> values)
         {
             if (values == null)
                 return "";

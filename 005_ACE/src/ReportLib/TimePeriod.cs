@@ -51,7 +51,7 @@ namespace ACE.ReportLib
                 return false;
 
             int days = 0;
-            foreach (string token in ToAbsoluteTimePeriod().Split(','))
+            foreach (string token in PeriodList())
             {
                 DateTime first, last;
                 ParseToken(TimeUnit, token, out first, out last);

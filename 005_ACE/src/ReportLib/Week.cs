@@ -33,7 +33,7 @@ namespace ACE.ReportLib
         /// <summary>
         /// Monday 0 to Sunday 6.
         /// </summary>
-        private static int DayOfWeekNumber(DateTime date)
+        internal static int DayOfWeekNumber(DateTime date)
         {
             return ((int)date.DayOfWeek + 6) % 7;
         }
