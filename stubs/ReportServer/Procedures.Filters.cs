@@ -30,8 +30,7 @@ namespace ACE.ReportServer
             if (!Rows("term", "term_name", Str(4)).Any())
                 return TermDoesNotExist;
 
-            HashSet<string> visible = new HashSet<string>(Rows("area_access", "agent_name", AgentName)
-                .Select(a => (string)Rows("orgarea", "orgarea_name", (string)a.Attribute("orgarea_name")).First().Attribute("gui_description")));
+            HashSet<string> visible = VisibleOrgAreas();
             IEnumerable<string> values = Rows("term_value", "term_name", Str(4))
                 .Where(v => visible.Contains(Column(v, "org_gui_description")))
                 .Where(v => orgAreas.Count == 0 || orgAreas.Contains(Column(v, "org_gui_description")))
@@ -85,7 +84,7 @@ namespace ACE.ReportServer
             bool global = type == NamedFilterType.global;
             if (global && !CanModifyStatReport())
                 return UserNotAuthorizedToConfigureGlobalFilter;
-            string values = string.Concat(Enumerable.Range(4, 8).Select(Str));
+            string values = ValueString(4);
             StoredProcedureReturnStatus status = CheckFilter("", Str(1), global, values, Str(12));
             if (status != ok)
                 return status;
@@ -120,7 +119,7 @@ namespace ACE.ReportServer
             bool global = (string)filter.Attribute("filter_type") == "global";
             if (global && !CanModifyStatReport())
                 return UserNotAuthorizedToConfigureGlobalFilter;
-            string values = string.Concat(Enumerable.Range(4, 8).Select(Str));
+            string values = ValueString(4);
             StoredProcedureReturnStatus status = CheckFilter(Int(1).ToString(), Str(2), global, values, Str(12));
             if (status != ok)
                 return status;
@@ -201,16 +200,11 @@ namespace ACE.ReportServer
         [StoredProc]
         private StoredProcedureReturnStatus ReportLegacyGetStoredProcColumns()
         {
-            XElement unit = Rows("stat_unit").FirstOrDefault(u => string.Equals((string)u.Attribute("sp_name"), Str(1), StringComparison.OrdinalIgnoreCase));
+            XElement unit = StatUnit(Str(1));
             if (unit == null)
                 return StatCollectionDoesNotExist;
-            XElement collection = Rows("stat_collection", "collection_id", (string)unit.Attribute("collection_id")).First();
-            foreach (string name in Split((string)collection.Attribute("terms"), ','))
-            {
-                string restriction = Column(Rows("term", "term_name", name).First(), "time_unit_restriction");
-                if (restriction == "" || restriction == (string)unit.Attribute("time_unit"))
-                    Row(new { term_name = name });
-            }
+            foreach (XElement term in UnitTerms(unit))
+                Row(term, "term_name");
             return ok;
         }
 
@@ -279,27 +273,6 @@ namespace ACE.ReportServer
                 }
             }
             return ok;
-        }
-
-        /// <summary>
-        /// Splits at the separators no "\" escapes; the parts keep their escapes.
-        /// </summary>
-        private static List<string> EscapedSplit(string text, char separator)
-        {
-            List<string> parts = new List<string>();
-            int start = 0;
-            for (int i = 0; i < text.Length; i++)
-            {
-                if (text[i] == '\\')
-                    i++;
-                else if (text[i] == separator)
-                {
-                    parts.Add(text.Substring(start, i - start));
-                    start = i + 1;
-                }
-            }
-            parts.Add(text.Substring(start));
-            return parts;
         }
     }
 }

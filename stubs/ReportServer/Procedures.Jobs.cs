@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text;
 using System.Xml.Linq;
 using ACE.ReportLib;
 using static ACE.ReportLib.StoredProcedureReturnStatus;
@@ -125,7 +124,7 @@ namespace ACE.ReportServer
             if (Str(35) != Column(job, "creator_agent_name"))
             {
                 XElement filter = Int(5) == 0 ? null : Rows("filter", "filter_id", Int(5).ToString()).First();
-                string values = filter == null ? string.Concat(Enumerable.Range(6, 8).Select(Str)) : Column(filter, "value_string");
+                string values = filter == null ? ValueString(6) : Column(filter, "value_string");
                 XElement owner = ValidOwners(FilterOrgAreas(values)).FirstOrDefault(a => Column(a, "agent_name") == Str(35));
                 if (owner == null)
                     return UserDoesNotExist;
@@ -324,18 +323,6 @@ namespace ACE.ReportServer
             return orgAreas;
         }
 
-        private static string Unescaped(string text)
-        {
-            StringBuilder value = new StringBuilder();
-            for (int i = 0; i < text.Length; i++)
-            {
-                if (text[i] == '\\' && i + 1 < text.Length)
-                    i++;
-                value.Append(text[i]);
-            }
-            return value.ToString();
-        }
-
         private static bool IsDate(string text, string format)
         {
             DateTime date;
@@ -359,7 +346,7 @@ namespace ACE.ReportServer
                 return TimeUnitNotSupported;
             if (Int(o + 4) != 0 && NamedFilterRow(Int(o + 4)) == null)
                 return FilterDoesNotExist;
-            StoredProcedureReturnStatus status = CheckFilterTerms(string.Concat(Enumerable.Range(o + 5, 8).Select(Str)), Str(o + 13));
+            StoredProcedureReturnStatus status = CheckFilterTerms(ValueString(o + 5), Str(o + 13));
             if (status != ok)
                 return status;
             if (Str(o + 14) != "now" && Str(o + 14) != "previous")
@@ -435,7 +422,7 @@ namespace ACE.ReportServer
                 if (columns[i] != null)
                     job.SetAttributeValue(columns[i], Str(o + 1 + i));
             }
-            job.SetAttributeValue("filter_value_string", string.Concat(Enumerable.Range(o + 5, 8).Select(Str)));
+            job.SetAttributeValue("filter_value_string", ValueString(o + 5));
             job.SetAttributeValue("last_changed_agent_name", AgentName);
             job.SetAttributeValue("last_changed_time", Now);
         }

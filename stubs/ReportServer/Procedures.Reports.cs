@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text;
 using System.Xml.Linq;
 using ACE.ReportLib;
 using static ACE.ReportLib.StoredProcedureReturnStatus;
@@ -274,7 +273,7 @@ namespace ACE.ReportServer
         [StoredProc]
         private StoredProcedureReturnStatus StatRptDispatcherI()
         {
-            XElement unit = Rows("stat_unit").FirstOrDefault(u => string.Equals((string)u.Attribute("sp_name"), Str(1), StringComparison.OrdinalIgnoreCase));
+            XElement unit = StatUnit(Str(1));
             if (unit == null)
                 return StatCollectionDoesNotExist;
             XElement collection = Rows("stat_collection", "collection_id", (string)unit.Attribute("collection_id")).First();
@@ -299,15 +298,11 @@ namespace ACE.ReportServer
             }
             TimeUnit factUnit = timeUnit == DatabaseCache.TimeUnits.Current ? DatabaseCache.TimeUnits.Day : timeUnit;
 
-            List<XElement> terms = Split((string)collection.Attribute("terms"), ',')
-                .Select(name => Rows("term", "term_name", name).First())
-                .Where(t => (string)t.Attribute("time_unit_restriction") == "" || (string)t.Attribute("time_unit_restriction") == timeUnit.DbName)
-                .ToList();
+            List<XElement> terms = UnitTerms(unit);
             List<string> columns = terms.Select(t => (string)t.Attribute("term_name")).ToList();
             List<string> dimensions = terms.Where(t => (string)t.Attribute("dimensional") == "1").Select(t => (string)t.Attribute("term_name")).ToList();
 
-            HashSet<string> visibleOrgAreas = new HashSet<string>(Rows("area_access", "agent_name", AgentName)
-                .Select(a => (string)Rows("orgarea", "orgarea_name", (string)a.Attribute("orgarea_name")).First().Attribute("gui_description")));
+            HashSet<string> visibleOrgAreas = VisibleOrgAreas();
             bool orgAreaCollection = (string)collection.Attribute("org_area_collection") == "1";
             List<string> areas = TildeList(Str(4));
             List<string> errands = TildeList(Str(5));
@@ -343,6 +338,27 @@ namespace ACE.ReportServer
                 FlatRow(values.ToArray());
             }
             return ok;
+        }
+
+        /// <summary>
+        /// The stat_unit row of a statistics procedure, named in any case; else null.
+        /// </summary>
+        private XElement StatUnit(string spName)
+        {
+            return Rows("stat_unit").FirstOrDefault(u => string.Equals(Column(u, "sp_name"), spName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// The terms of the unit's collection that have no time unit restriction or the unit's, in
+        /// order: the columns of the unit's statistics.
+        /// </summary>
+        private List<XElement> UnitTerms(XElement unit)
+        {
+            XElement collection = Rows("stat_collection", "collection_id", Column(unit, "collection_id")).First();
+            return Split(Column(collection, "terms"), ',')
+                .Select(name => Rows("term", "term_name", name).First())
+                .Where(t => Column(t, "time_unit_restriction") == "" || Column(t, "time_unit_restriction") == Column(unit, "time_unit"))
+                .ToList();
         }
 
         /// <summary>
@@ -413,43 +429,6 @@ namespace ACE.ReportServer
             if (timeUnit == DatabaseCache.TimeUnits.Month)
                 return date.Year * 100 + date.Month;
             return date.Year * 10000 + date.Month * 100 + date.Day;
-        }
-
-        private static string Column(XElement row, string name)
-        {
-            return (string)row.Attribute(name) ?? "";
-        }
-
-        private static List<string> Split(string text, char separator)
-        {
-            return (text ?? "").Split(new char[] { separator }, StringSplitOptions.RemoveEmptyEntries).ToList();
-        }
-
-        /// <summary>
-        /// The values of a "~" joined list whose "\" escapes the next character; "" and " " (a
-        /// list too long to send) give none.
-        /// </summary>
-        private static List<string> TildeList(string text)
-        {
-            List<string> values = new List<string>();
-            if (text.Trim() == "")
-                return values;
-
-            StringBuilder value = new StringBuilder();
-            for (int i = 0; i < text.Length; i++)
-            {
-                if (text[i] == '\\' && i + 1 < text.Length)
-                    value.Append(text[++i]);
-                else if (text[i] == '~')
-                {
-                    values.Add(value.ToString());
-                    value.Clear();
-                }
-                else
-                    value.Append(text[i]);
-            }
-            values.Add(value.ToString());
-            return values;
         }
     }
 }

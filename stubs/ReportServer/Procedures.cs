@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Xml.Linq;
 using ACE.InformantAPI;
 using ACE.ReportLib;
@@ -137,6 +138,14 @@ namespace ACE.ReportServer
             return item == null ? 0 : item.ToInt(0);
         }
 
+        /// <summary>
+        /// A filter value string, sent in the eight in-parameters from n on.
+        /// </summary>
+        protected string ValueString(int n)
+        {
+            return string.Concat(Enumerable.Range(n, 8).Select(Str));
+        }
+
         protected XElement Table(string name)
         {
             return Server.Table(name);
@@ -152,7 +161,7 @@ namespace ACE.ReportServer
         /// </summary>
         protected IEnumerable<XElement> Rows(string table, string column, string value)
         {
-            return Rows(table).Where(r => ((string)r.Attribute(column) ?? "") == value);
+            return Rows(table).Where(r => Column(r, column) == value);
         }
 
         /// <summary>
@@ -185,7 +194,7 @@ namespace ACE.ReportServer
             KeyValueList kv = new KeyValueList();
             IEnumerable<string> names = columns.Length > 0 ? columns : row.Attributes().Select(a => a.Name.LocalName);
             foreach (string column in names)
-                kv[column] = new Literal((string)row.Attribute(column) ?? "");
+                kv[column] = new Literal(Column(row, column));
             rows.Add(kv);
         }
 
@@ -230,6 +239,15 @@ namespace ACE.ReportServer
         }
 
         /// <summary>
+        /// The gui descriptions of the org areas the session user reaches.
+        /// </summary>
+        protected HashSet<string> VisibleOrgAreas()
+        {
+            return new HashSet<string>(Rows("area_access", "agent_name", AgentName)
+                .Select(a => Column(Rows("orgarea", "orgarea_name", Column(a, "orgarea_name")).First(), "gui_description")));
+        }
+
+        /// <summary>
         /// Ints, doubles and bools (1/0) as Num, the rest as Literal.
         /// </summary>
         private static VarValue Value(object value)
@@ -250,6 +268,60 @@ namespace ACE.ReportServer
             if (value is bool)
                 return (bool)value ? "1" : "0";
             return Convert.ToString(value, CultureInfo.InvariantCulture) ?? "";
+        }
+
+        private static string Column(XElement row, string name)
+        {
+            return (string)row.Attribute(name) ?? "";
+        }
+
+        private static List<string> Split(string text, char separator)
+        {
+            return (text ?? "").Split(new char[] { separator }, StringSplitOptions.RemoveEmptyEntries).ToList();
+        }
+
+        /// <summary>
+        /// The values of a "~" joined list whose "\" escapes the next character; "" and " " (a
+        /// list too long to send) give none.
+        /// </summary>
+        private static List<string> TildeList(string text)
+        {
+            if (text.Trim() == "")
+                return new List<string>();
+            return EscapedSplit(text, '~').ConvertAll(Unescaped);
+        }
+
+        /// <summary>
+        /// Splits at the separators no "\" escapes; the parts keep their escapes.
+        /// </summary>
+        private static List<string> EscapedSplit(string text, char separator)
+        {
+            List<string> parts = new List<string>();
+            int start = 0;
+            for (int i = 0; i < text.Length; i++)
+            {
+                if (text[i] == '\\')
+                    i++;
+                else if (text[i] == separator)
+                {
+                    parts.Add(text.Substring(start, i - start));
+                    start = i + 1;
+                }
+            }
+            parts.Add(text.Substring(start));
+            return parts;
+        }
+
+        private static string Unescaped(string text)
+        {
+            StringBuilder value = new StringBuilder();
+            for (int i = 0; i < text.Length; i++)
+            {
+                if (text[i] == '\\' && i + 1 < text.Length)
+                    i++;
+                value.Append(text[i]);
+            }
+            return value.ToString();
         }
 
         private MetaList inParams;
