@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using ACE.ReportLib;
 using Xunit;
+using static ACE.Tests.ServerFixture;
 
 namespace ACE.Tests
 {
@@ -13,13 +14,6 @@ namespace ACE.Tests
     [Collection("server")]
     public class FilterTests
     {
-        private readonly ServerFixture server;
-
-        public FilterTests(ServerFixture server)
-        {
-            this.server = server;
-        }
-
         [Fact]
         public void NamedFilterIsSavedLoadedChangedAndDeleted()
         {
@@ -62,7 +56,7 @@ namespace ACE.Tests
         [Fact]
         public void TermValueSetComesFromServer()
         {
-            Term agent = DbPort.DbCache.AllTerms.Find(t => t.DbName == "agent_name");
+            Term agent = TermOf("agent_name");
             TimePeriod period = new PreviousTimePeriod(DatabaseCache.TimeUnits.Day);
             Assert.Equal(new[] { "bert", "carl", "dora" }, agent.FilterGetValueSet(new List<string> { "Support" }, new List<string>(), period, "now"));
             // No sub area list, as the panel passes it for a report without a sub area term.
@@ -103,11 +97,6 @@ namespace ACE.Tests
         private static string Strings(NamedFilter filter)
         {
             return string.Join("|", filter.GuiName, filter.InfoText, filter.FilterType, filter.ToValueString(), filter.ToIntervalString());
-        }
-
-        private static Term TermOf(string name)
-        {
-            return DbPort.DbCache.AllTerms.Find(t => t.DbName == name);
         }
     }
 }

@@ -13,7 +13,7 @@ namespace ACE.Tests
     {
         private readonly StatCollection collection;
 
-        public FormulaTests(ServerFixture server)
+        public FormulaTests()
         {
             collection = DbPort.DbCache.AllCollections.Find(c => c.GuiName == "Agent statistics");
         }

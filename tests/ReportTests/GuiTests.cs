@@ -30,14 +30,9 @@ namespace ACE.Tests
         }
 
         [Fact]
-        public void EmailRecipientsAcceptsList()
+        public void EmailRecipientsAcceptsAListAndRefusesBadOnes()
         {
             Assert.True(EmailRecipients.IsValidEmailAddressList("anna@example.com; bo.berg@mail.example.se"));
-        }
-
-        [Fact]
-        public void EmailRecipientsRefusesBadList()
-        {
             Assert.False(EmailRecipients.IsValidEmailAddressList("anna@example.com;"));
             Assert.False(EmailRecipients.IsValidEmailAddressList("anna at example.com"));
         }

@@ -1,9 +1,9 @@
 using System;
 using System.IO;
-using System.Linq;
 using ACE.ReportGui;
 using ACE.ReportLib;
 using Xunit;
+using static ACE.Tests.ServerFixture;
 
 namespace ACE.Tests
 {
@@ -14,23 +14,13 @@ namespace ACE.Tests
     [Collection("server")]
     public class JobExecutionTests
     {
-        private readonly ServerFixture server;
-
-        public JobExecutionTests(ServerFixture server)
-        {
-            this.server = server;
-        }
-
         [Fact]
         public void JobIsFoundByIdAndGivesItsReportParameters()
         {
-            ReportJob job = new ReportJob();
-            job.Report = DbPort.DbCache.AllStdReports.First(r => r.GuiName == "Agent calls");
-            job.TimeUnit = job.Report.DefaultTimeUnit;
+            ReportJob job = NewJob("Test batch job");
             job.TimePeriod = new AbsoluteTimePeriod(job.TimeUnit, "20240304-20240305");
             job.Filter = DbPort.DbCache.AllFilters.Find(f => f.GuiName == "Support only");
             job.Comment = "Batch";
-            job.GuiName = "Test batch job";
             job.ExportParameters = new FileExportParameters { Format = ReportExportFormat.Pdf, FileDirType = ReportExportFileDirType.JOB, FileDirName = "calls", FileName = "answered" };
             job.SaveToDb();
             try

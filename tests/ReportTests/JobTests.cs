@@ -4,6 +4,7 @@ using System.Linq;
 using ACE.CGCommon;
 using ACE.ReportLib;
 using Xunit;
+using static ACE.Tests.ServerFixture;
 
 namespace ACE.Tests
 {
@@ -14,13 +15,6 @@ namespace ACE.Tests
     [Collection("server")]
     public class JobTests
     {
-        private readonly ServerFixture server;
-
-        public JobTests(ServerFixture server)
-        {
-            this.server = server;
-        }
-
         [Fact]
         public void JobIsCreatedListedChangedHandedOverEnabledStartedAndDeleted()
         {
@@ -113,19 +107,6 @@ namespace ACE.Tests
             RunOnceSchedule runOnce = new RunOnceSchedule { FirstDate = new DateTime(2024, 3, 16), StartTimeInDay = new DateTime(2024, 1, 1, 7, 5, 0) };
             Assert.Equal(new DateTime(2024, 3, 16, 7, 5, 0), runOnce.GetNextScheduledTime(now));
             Assert.Null(runOnce.GetNextScheduledTime(new DateTime(2024, 3, 17)));
-        }
-
-        /// <summary>
-        /// DialogCreateSchedule: a new job on the standard report with the report's time unit.
-        /// </summary>
-        private static ReportJob NewJob(string name)
-        {
-            ReportJob job = new ReportJob();
-            job.Report = DbPort.DbCache.AllStdReports.First(r => r.GuiName == "Agent calls");
-            job.TimeUnit = job.Report.DefaultTimeUnit;
-            job.TimePeriod = new PreviousTimePeriod(job.TimeUnit);
-            job.GuiName = name;
-            return job;
         }
 
         /// <summary>

@@ -8,6 +8,7 @@ using ACE.ReportLib;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Xunit;
+using static ACE.Tests.ServerFixture;
 
 namespace ACE.Tests
 {
@@ -170,7 +171,7 @@ namespace ACE.Tests
             parameters.TimePeriod = new AbsoluteTimePeriod(DatabaseCache.TimeUnits.Day, period);
             parameters.FilterSettings = new NamedFilter();
             FilterValuesTerm filterTerm = new FilterValuesTerm();
-            filterTerm.Term = DbPort.DbCache.AllTerms.Find(t => t.DbName == "org_gui_description");
+            filterTerm.Term = TermOf("org_gui_description");
             filterTerm.FilterValues.Add(orgArea);
             parameters.FilterSettings.FilterTerms.Add(filterTerm);
             return parameters;

@@ -2,6 +2,7 @@
 // server-backed tests, points the client's registry at it and logs in as the GUI does.
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using ACE.CGCommon;
 using ACE.Registry;
@@ -75,6 +76,27 @@ namespace ACE.Tests
         public LoginHint LogIn(string userName, string password)
         {
             return User.Login(userName, password, "english").GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// The term of the name in the login's cache.
+        /// </summary>
+        public static Term TermOf(string name)
+        {
+            return DbPort.DbCache.AllTerms.Find(t => t.DbName == name);
+        }
+
+        /// <summary>
+        /// DialogCreateSchedule: a new job on the standard report with the report's time unit.
+        /// </summary>
+        public static ReportJob NewJob(string name)
+        {
+            ReportJob job = new ReportJob();
+            job.Report = DbPort.DbCache.AllStdReports.First(r => r.GuiName == "Agent calls");
+            job.TimeUnit = job.Report.DefaultTimeUnit;
+            job.TimePeriod = new PreviousTimePeriod(job.TimeUnit);
+            job.GuiName = name;
+            return job;
         }
 
         public void Dispose()

@@ -13,10 +13,6 @@ namespace ACE.Tests
     [Collection("server")]
     public class StatToolsTests
     {
-        public StatToolsTests(ServerFixture server)
-        {
-        }
-
         [Fact]
         public void LegacyFilterFileBecomesANamedFilterThatIsSaved()
         {
