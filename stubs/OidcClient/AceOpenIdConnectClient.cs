@@ -1,5 +1,8 @@
-// Stand-in for the single sign-on client. It signs nobody in: it returns a sign-in result built
-// from the arguments it is given, so that the login code's single sign-on branch runs.
+// Stand-in for the single sign-on client. It opens no browser: it signs in the one account named
+// in the environment variable ACE_SSO_USER, whose name is the sign-in code that the report server
+// stand-in takes. With none set, the sign-in is cancelled. It answers asynchronously, after the
+// caller has gone on, as a sign-in in a browser does.
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
@@ -13,14 +16,18 @@ namespace ACEOidcClient
 
     public class AceOpenIdConnectClient
     {
-        public Task<SignInResult> SignInAsync(string authorityEndpoint, string companyName, string codeChallenge,
+        public async Task<SignInResult> SignInAsync(string authorityEndpoint, string companyName, string codeChallenge,
             int timeoutMilliSec, int loopbackPort, int loopbackPortSpan, int attempts)
         {
-            return Task.FromResult(new SignInResult
+            await Task.Yield();
+            string account = Environment.GetEnvironmentVariable("ACE_SSO_USER");
+            if (string.IsNullOrEmpty(account))
+                throw new OperationCanceledException("The sign-in was cancelled");
+            return new SignInResult
             {
-                AuthenticationCodes = new List<string> { codeChallenge },
+                AuthenticationCodes = new List<string> { account },
                 RedirectUrl = "http://127.0.0.1:" + loopbackPort + "/"
-            });
+            };
         }
     }
 }

@@ -102,7 +102,8 @@ namespace ACE.ReportServer
         }
 
         /// <summary>
-        /// The endpoint list is exactly the address and port listened on.
+        /// The endpoint list is exactly the address and port listened on; the settings come from
+        /// the config of data.xml.
         /// </summary>
         private void InitRequest(KeyValueList request)
         {
@@ -113,6 +114,7 @@ namespace ACE.ReportServer
             kv["encryptedTcpAgent"] = new Num(0);
             kv["ssoEnabled"] = new Num(server.ConfigInt("sso_enabled"));
             kv["ssoEnforced"] = new Num(server.ConfigInt("sso_enforced"));
+            kv["onlineHelpBaseUrl"] = new Literal(server.Config("online_help_url"));
             kv["edgeUrlCompanyName"] = new Literal(request["edgeUrlCompanyName"].ToString());
             ValueList endpoints = new ValueList();
             endpoints.Add(new Literal("127.0.0.1"));
@@ -149,17 +151,28 @@ namespace ACE.ReportServer
 
         /// <summary>
         /// The password sent is the lower-case hex MD5 of the Latin-1 bytes of the stored password
-        /// followed by this session's challenge. A failed attempt keeps an earlier login.
+        /// followed by this session's challenge. With sso_enabled, a sign-in code (the sign-in
+        /// stand-in's: the user's name) and a redirect address log that user in without a
+        /// password. A failed attempt keeps an earlier login.
         /// </summary>
         private void RegisterClient(KeyValueList request)
         {
-            string login = request["userName"].ToString();
+            string code = request["ssoCode"].ToString();
+            bool sso = code != "" && server.ConfigInt("sso_enabled") == 1;
+            string login = sso ? code : request["userName"].ToString();
             XElement agent = server.Table("agent").Elements()
                 .FirstOrDefault(a => string.Equals((string)a.Attribute("agent_name"), login, StringComparison.OrdinalIgnoreCase));
             string result;
             int validDays = -1;
             if (!counted)
                 result = "notConnected";
+            else if (sso && (agent == null || request["ssoLandingPage"].ToString() == ""))
+                result = "samlValidateFailed";
+            else if (sso)
+            {
+                AgentName = (string)agent.Attribute("agent_name");
+                result = "ok";
+            }
             else if (agent == null || Md5((string)agent.Attribute("password") + timeStamp) != request["password"].ToString())
                 result = "passwordNotAccepted";
             else

@@ -12,8 +12,8 @@ using Xunit;
 namespace ACE.Tests
 {
     /// <summary>
-    /// The login dialog's jobs: connect and log in, a refused password, the password change, and
-    /// a connection whose server does not answer.
+    /// The login dialog's jobs: connect and log in, a refused password, single sign-on, the
+    /// password change, and a connection whose server does not answer.
     /// </summary>
     [Collection("server")]
     public class LoginTests
@@ -59,6 +59,33 @@ namespace ACE.Tests
             finally
             {
                 server.LogIn(ServerFixture.UserName, ServerFixture.Password);
+            }
+        }
+
+        [Fact]
+        public void EnforcedSingleSignOnLogsInTheSignedInUserAndRefusesAnUnknownOne()
+        {
+            server.Server.Data.Root.Element("config").SetAttributeValue("sso_enforced", "1");
+            try
+            {
+                server.User.ConnectSrv(CGRegistry.Connections.DefaultConnection, "report", "ACE Report");
+                Environment.SetEnvironmentVariable("ACE_SSO_USER", "bert");
+                server.LogIn("", "");
+                Assert.Equal("bert", server.User.UserName);
+                // The process keeps the cache of its first login: load the one a start as bert makes.
+                DatabaseCache cache = new DatabaseCache();
+                Assert.Contains(cache.AccessFunctions.All, a => a.Right == AccessRight.view && a.ObjectClassName == "reportToFile");
+                Assert.False(cache.AccessFunctions.HasAccessFunction(AccessRight.own, "statReport"));
+
+                Environment.SetEnvironmentVariable("ACE_SSO_USER", "nobody");
+                LoginException refused = Assert.Throws<LoginException>(() => server.LogIn("", ""));
+                Assert.Equal(LoginException.ERROR_NUM_samlValidateFailed, refused.ErrorCode);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ACE_SSO_USER", null);
+                server.Server.Data.Root.Element("config").SetAttributeValue("sso_enforced", "0");
+                server.Connect();
             }
         }
 

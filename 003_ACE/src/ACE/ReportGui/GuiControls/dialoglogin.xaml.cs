@@ -75,9 +75,9 @@ namespace ACE.ReportGui.GuiControls {
                pbPassword.IsEnabled = false;
                btnOk.IsEnabled = true;
 
-               // Raising Click from the constructor runs btnOk_Click before the window is shown;
-               // DoLogin then sets DialogResult, which is only valid on a window opened with
-               // ShowDialog.
+               // Raising Click from the constructor starts btnOk_Click before the window is shown;
+               // the sign-in answers asynchronously, so DoLogin sets DialogResult only after
+               // ShowDialog has opened the window.
                btnOk.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
             }
             else {
