@@ -71,19 +71,12 @@ namespace CrystalDecisions.ReportAppServer.DataDefModel
 
 		/// <summary>
 		/// The index of the formula whose name, bare or as {@name}, is the given one (ignoring
-		/// case). No layout is read, so a formula the document lacks is added under that name:
-		/// the document keeps every formula the caller sets.
+		/// case); -1 when the document has none.
 		/// </summary>
 		public int Find(string name, CrFieldDisplayNameTypeEnum displayNameType, CeLocale locale)
 		{
-			int index = formulas.FindIndex(f => string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase) ||
+			return formulas.FindIndex(f => string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase) ||
 				string.Equals(f.FormulaName, name, StringComparison.OrdinalIgnoreCase));
-			if (index < 0)
-			{
-				formulas.Add(new FormulaFieldDefinition { Name = name });
-				index = formulas.Count - 1;
-			}
-			return index;
 		}
 	}
 }

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text;
 using System.Xml.Linq;
 using ACE.ReportLib;
 using static ACE.ReportLib.StoredProcedureReturnStatus;
@@ -75,7 +76,9 @@ namespace ACE.ReportServer
                     layout_gui_name = (string)report.Attribute("layout_gui_name"),
                     terms = (string)report.Attribute("terms"),
                     units = (string)report.Attribute("units"),
-                    media = (string)report.Attribute("media")
+                    media = (string)report.Attribute("media"),
+                    layouts = string.Join(",", ((string)report.Attribute("units")).Split(',')
+                        .Select(u => LayoutFile(report.Elements("unit").FirstOrDefault(e => (string)e.Attribute("time_unit") == u))))
                 });
             }
             return ok;
@@ -85,8 +88,29 @@ namespace ACE.ReportServer
         private StoredProcedureReturnStatus ReportLayoutGetAll()
         {
             foreach (XElement layout in Rows("layout"))
-                Row(layout, "layout_id", "gui_name", "layout_type", "layout_sub_type", "max_formulas", "max_width");
+            {
+                Row(new
+                {
+                    layout_id = (int)layout.Attribute("layout_id"),
+                    gui_name = (string)layout.Attribute("gui_name"),
+                    layout_type = (string)layout.Attribute("layout_type"),
+                    layout_sub_type = (string)layout.Attribute("layout_sub_type"),
+                    max_formulas = (int)layout.Attribute("max_formulas"),
+                    max_width = (int)layout.Attribute("max_width"),
+                    layout_object = LayoutFile(layout)
+                });
+            }
             return ok;
+        }
+
+        /// <summary>
+        /// The report engine's layout file that the element holds (its Report child), as Base64 of
+        /// its UTF-8 text; "" when there is none.
+        /// </summary>
+        private static string LayoutFile(XElement holder)
+        {
+            XElement file = holder == null ? null : holder.Element("Report");
+            return file == null ? "" : Convert.ToBase64String(Encoding.UTF8.GetBytes(file.ToString()));
         }
 
         /// <summary>

@@ -101,6 +101,15 @@ namespace ACE.Tests
         }
 
         [Fact]
+        public void EngineLayoutsComeFromTheServer()
+        {
+            StandardReport report = DbPort.DbCache.AllStdReports.Find(r => r.GuiName == "Calls per agent");
+            Assert.Equal(LayoutType.StandardCrystalLayout, report.GetLayoutType());
+            Assert.Contains("StatAgentWeek;1", System.Text.Encoding.UTF8.GetString(report.Units.Find(u => u.TimeUnit.DbName == "week").LayoutObject));
+            Assert.All(DbPort.DbCache.AllTailoredLayouts, l => Assert.Contains("Heading1", System.Text.Encoding.UTF8.GetString(l.LayoutObject)));
+        }
+
+        [Fact]
         public void StandardReportGoesToExcel()
         {
             StandardReport report = DbPort.DbCache.AllStdReports.Find(r => r.GuiName == "Agent calls");

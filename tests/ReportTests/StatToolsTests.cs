@@ -1,14 +1,17 @@
+using System;
 using System.IO;
 using ACE.ReportGui;
 using ACE.ReportLib;
 using Xunit;
 using LegacyFilter = ACE.StatTools.CustomFilter;
+using LegacyReport = ACE.StatTools.CustomReport;
 
 namespace ACE.Tests
 {
     /// <summary>
     /// Tools > Convert filter: a legacy filter file is parsed into the named filter that the save
-    /// dialog then saves.
+    /// dialog then saves. File > Convert report: a legacy report file (the report engine's) is
+    /// parsed into the tailored report that DialogCreateReport then saves.
     /// </summary>
     [Collection("server")]
     public class StatToolsTests
@@ -45,6 +48,42 @@ namespace ACE.Tests
             Assert.NotEqual(
                 StatToolsFilterReturnStatusText.MapToText(new LegacyFilter.ParseException("", LegacyFilter.ParseReturnStatus.OtherError)),
                 StatToolsFilterReturnStatusText.MapToText(refused));
+        }
+
+        [Fact]
+        public void LegacyReportFileBecomesATailoredReportThatIsSaved()
+        {
+            LegacyReport.UserName = ServerFixture.UserName;
+            LegacyReport.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Agents per area.rpt");
+            LegacyReport.Parse();
+
+            TailoredReport report = LegacyReport.Report;
+            Assert.Equal("Agents per area", report.GuiName);
+            Assert.Equal("StatAgentDay", report.StatCollection.Units.Find(u => u.TimeUnit == report.TimeUnit).SpName);
+            Assert.Equal(new[] { "org_gui_description" }, report.Groupings.ConvertAll(t => t.DbName));
+            Assert.True(report.DisableGroupFooter && report.EnableGroupPageBreak && !report.DisableDrillDown);
+            TailoredReportComplexFormula answered = (TailoredReportComplexFormula)report.Formulas[1];
+            Assert.Equal("Answered", answered.GuiDescription);
+            Assert.Equal("{calls_answered}", answered.DataFormula);
+            Assert.Equal("sum({calls_answered},{@groupfields})", answered.GroupFormula);
+
+            report.SaveToDb();
+            try
+            {
+                Assert.True(new DatabaseCache().AllTailoredReports.Find(r => r.Id == report.Id).SameContent(report));
+            }
+            finally
+            {
+                report.DeleteAndSave(null);
+            }
+        }
+
+        [Fact]
+        public void FileThatIsNoReportGivesNotAReport()
+        {
+            LegacyReport.FileName = WriteFile("filter.rpt", "StatAgentDay;1", "(\"Sales\")");
+            LegacyReport.ParseException refused = Assert.Throws<LegacyReport.ParseException>(() => LegacyReport.Parse());
+            Assert.Equal(LegacyReport.ParseReturnStatus.notAReport, refused.ReturnStatus);
         }
 
         private static string WriteFile(string name, params string[] lines)

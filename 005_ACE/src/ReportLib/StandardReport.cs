@@ -26,9 +26,12 @@ namespace ACE.ReportLib
             Media = ReportMedia.ListFromString(dbRow["media"].ToString());
             Published = true;
 
+            // layouts: the engine layout of each unit in the same order, Base64, "" for none.
             Units = new List<StandardReportUnit>();
-            foreach (string unit in dbRow["units"].ToString().Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
-                Units.Add(new StandardReportUnit(DatabaseCache.TimeUnits.Get(unit), new byte[0]));
+            string[] layouts = dbRow["layouts"].ToString().Split(',');
+            string[] units = dbRow["units"].ToString().Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 0; i < units.Length; i++)
+                Units.Add(new StandardReportUnit(DatabaseCache.TimeUnits.Get(units[i]), Convert.FromBase64String(i < layouts.Length ? layouts[i] : "")));
         }
 
         public override bool Complete

@@ -6,8 +6,8 @@ namespace ACE.ReportLib
 {
     /// <summary>
     /// A layout a tailored report can use (a row of ReportLayoutGetAll): its kind, sub type
-    /// ("A4L" ...), how many formula columns it takes and their total width. The engine layout
-    /// (LayoutObject) is empty.
+    /// ("A4L" ...), how many formula columns it takes, their total width and the engine layout
+    /// (LayoutObject, sent as Base64).
     /// </summary>
     public class TailoredReportLayout : CGObject
     {
@@ -24,7 +24,7 @@ namespace ACE.ReportLib
             LayoutSubType = dbRow["layout_sub_type"].ToString();
             MaxFormulas = dbRow["max_formulas"].ToInt();
             MaxWidth = dbRow["max_width"].ToInt();
-            LayoutObject = new byte[0];
+            LayoutObject = Convert.FromBase64String(dbRow["layout_object"].ToString());
         }
 
         public override string ToString()

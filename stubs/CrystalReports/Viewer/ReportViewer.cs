@@ -1,15 +1,17 @@
-// Stand-in for the report viewer control: it keeps the settings the caller makes and the report
-// source it is given. It draws nothing.
+// Stand-in for the report viewer control: it keeps the settings the caller makes and shows the
+// rows of the report source that its record selection selects in a plain grid, with no layout.
 
+using System.Data;
 using System.Windows.Controls;
+using CrystalDecisions.CrystalReports.Engine;
 
 namespace SAPBusinessObjects.WPF.Viewer
 {
-	public class CrystalReportsViewer : Control
+	public class CrystalReportsViewer : ContentControl
 	{
 		public CrystalReportsViewer()
 		{
-			ViewerCore = new ViewerCore();
+			ViewerCore = new ViewerCore(this);
 		}
 
 		public ViewerCore ViewerCore { get; private set; }
@@ -34,10 +36,29 @@ namespace SAPBusinessObjects.WPF.Viewer
 
 	public class ViewerCore
 	{
+		private readonly CrystalReportsViewer viewer;
+		private object reportSource;
+
+		internal ViewerCore(CrystalReportsViewer viewer)
+		{
+			this.viewer = viewer;
+		}
+
 		public int ZoomFactor { get; set; }
 		public bool EnableDrillDown { get; set; }
 		public bool EnableRefresh { get; set; }
 		public int AllowedExportFormats { get; set; }
-		public object ReportSource { get; set; }
+
+		public object ReportSource
+		{
+			get { return reportSource; }
+			set
+			{
+				reportSource = value;
+				DataSet data = value is ReportDocument ? ((ReportDocument)value).SelectedData() : null;
+				viewer.Content = data == null || data.Tables.Count == 0 ? null
+					: new DataGrid { ItemsSource = data.Tables[0].DefaultView, IsReadOnly = true };
+			}
+		}
 	}
 }

@@ -282,10 +282,15 @@ namespace ACE.ReportGui {
         private void ShowCrystalReportFromFile(string fileName) {
             CrystalControl crystalControl = new CrystalControl();
             crystalControl.Report = null;
-            crystalControl.FileName = fileName;
             bool validReport;
             using (new WaitCursor()) {
-                validReport = crystalControl.ValidateReport();
+                // A file the engine can't load is no valid report either.
+                try {
+                    crystalControl.FileName = fileName;
+                    validReport = crystalControl.ValidateReport();
+                } catch {
+                    validReport = false;
+                }
             }
             if (!validReport) {
                 MessageBox.Show(ReportLanguage.OPEN_REPORT_NotAValidReport_TEXT,
