@@ -43,9 +43,12 @@ namespace ACE.ReportLib
             reports.Insert(0, report);
         }
 
+        /// <summary>
+        /// A null report (no report selected) removes nothing.
+        /// </summary>
         public void Remove(Report report)
         {
-            reports.RemoveAll(r => r.Id == report.Id);
+            reports.RemoveAll(r => r.Id == report?.Id);
         }
 
         public bool IsFavoriteReport(Report report)
