@@ -140,7 +140,8 @@ namespace ACE.ReportGui
       }
 
       /// <summary>
-      /// After the commit: areas outside the user's direct access stay as they were.
+      /// After the commit: areas outside the user's direct access stay as they were. The editor's
+      /// copy of a report passes the new state on to the report the cache holds.
       /// </summary>
       public void Update()
       {
@@ -151,6 +152,11 @@ namespace ACE.ReportGui
         {
           Report.PublishedAreas = PublishedAreas;
           Report.Published = PublishedAreas.Count > 0;
+          if (Report.Original is TailoredReport cached)
+          {
+            cached.PublishedAreas = PublishedAreas;
+            cached.Published = Report.Published;
+          }
         }
         else
         {
