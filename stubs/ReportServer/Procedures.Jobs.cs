@@ -76,7 +76,7 @@ namespace ACE.ReportServer
         }
 
         /// <summary>
-        /// The 33 parameters of gaps/server.md section 4.1; out Id and agent_orgarea_gui_desc. The
+        /// The 33 parameters ReportJob.AddToDb sends; out Id and agent_orgarea_gui_desc. The
         /// creator is the user, the job belongs to the user's org area.
         /// </summary>
         [StoredProc]

@@ -121,7 +121,7 @@ namespace ACE.ReportServer
         }
 
         /// <summary>
-        /// In-parameter n, counted from 1 as in gaps/server.md section 4; "" when absent.
+        /// In-parameter n, counted from 1 in the order the client adds them; "" when absent.
         /// </summary>
         protected string Str(int n)
         {

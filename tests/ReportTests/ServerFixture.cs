@@ -30,8 +30,8 @@ namespace ACE.Tests
 
         /// <summary>
         /// Starts the server on a free loopback port with the data.xml beside the tests, writes the
-        /// connection keys (DESIGN.md section 7) before anything reads CGRegistry, makes the one
-        /// ReportUser and logs in as anna.
+        /// connection keys (the default connection, host 127.0.0.1 and its port) before anything
+        /// reads CGRegistry, makes the one ReportUser and logs in as anna.
         /// </summary>
         public ServerFixture()
         {

@@ -9,8 +9,8 @@ namespace ACE.InformantAPI
   /// Reads messages from a byte stream given in chunks of any size. A frame runs from "{" to the
   /// matching "}", braces counted outside quotes; the state is kept between Parse calls, so a
   /// message or a UTF-8 character may be split between chunks. Each frame is decoded as UTF-8
-  /// and parsed (grammar: gaps/core.md 3.2). Whitespace between frames is skipped, other bytes
-  /// there are reported through IncompleteRequest, as is a frame that does not parse.
+  /// and parsed as the MetaItem classes build it. Whitespace between frames is skipped, other
+  /// bytes there are reported through IncompleteRequest, as is a frame that does not parse.
   /// Both callbacks run inside Parse.
   /// </summary>
   public class InformantProtocol

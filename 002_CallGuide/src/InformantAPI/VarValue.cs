@@ -5,7 +5,8 @@ using System.Text.RegularExpressions;
 namespace ACE.InformantAPI
 {
   /// <summary>
-  /// A single value. ToString gives the raw value, Build the wire form (gaps/core.md 3.2).
+  /// A single value. ToString gives the raw value, Build the wire form (a quoted Literal, a bare
+  /// Identifier or a Num).
   /// Conversions use the invariant culture.
   /// </summary>
   public abstract class VarValue : MetaItem
