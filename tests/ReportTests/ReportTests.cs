@@ -115,7 +115,7 @@ namespace ACE.Tests
             StandardReport report = DbPort.DbCache.AllStdReports.Find(r => r.GuiName == "Agent calls");
             Assert.Equal(LayoutType.Excel, report.GetLayoutType());
 
-            string fileName = ReportExcel.CreateExcelReport(report, Parameters("20240304-20240305", "Sales"));
+            string fileName = ReportExcel.CreateExcelReport(report, Parameters("20240304-20240305", Values("org_gui_description", "Sales")));
             List<List<string>> data;
             string reportName;
             using (SpreadsheetDocument document = SpreadsheetDocument.Open(fileName, false))
@@ -134,10 +134,26 @@ namespace ACE.Tests
         }
 
         [Fact]
+        public void ExcelDataHoldsOnlyTheRowsTheFilterSelects()
+        {
+            StandardReport report = DbPort.DbCache.AllStdReports.Find(r => r.GuiName == "Agent calls");
+            FilterIntervalTerm offered = new FilterIntervalTerm { Term = TermOf("calls_offered"), LowerValue = "5", UpperValue = "20" };
+
+            string fileName = ReportExcel.CreateExcelReport(report, Parameters("20240304-20240305", Values("agent_name", "anna", "bert"), offered));
+            List<List<string>> data;
+            using (SpreadsheetDocument document = SpreadsheetDocument.Open(fileName, false))
+                data = SheetRows(document, "Data");
+            File.Delete(fileName);
+
+            Assert.Equal(new[] { "Support", "bert", "16", "15", "2400" }, data[2]);
+            Assert.Equal(3, data.Count);
+        }
+
+        [Fact]
         public void PeriodWithoutStatisticsIsNoData()
         {
             StandardReport report = DbPort.DbCache.AllStdReports.Find(r => r.GuiName == "Agent calls");
-            ReportExcelException e = Assert.Throws<ReportExcelException>(() => ReportExcel.CreateExcelReport(report, Parameters("20230101", "Sales")));
+            ReportExcelException e = Assert.Throws<ReportExcelException>(() => ReportExcel.CreateExcelReport(report, Parameters("20230101", Values("org_gui_description", "Sales"))));
             Assert.Equal(24026, e.ErrorCode);
         }
 
@@ -173,17 +189,22 @@ namespace ACE.Tests
                 generator.GenerateInternalGroupingCode(), generator.GenerateInternalSummaryCode(), report.StatCollection));
         }
 
-        private static ReportParameters Parameters(string period, string orgArea)
+        private static ReportParameters Parameters(string period, params FilterTerm[] filterTerms)
         {
             ReportParameters parameters = new ReportParameters();
             parameters.TimeUnit = DatabaseCache.TimeUnits.Day;
             parameters.TimePeriod = new AbsoluteTimePeriod(DatabaseCache.TimeUnits.Day, period);
             parameters.FilterSettings = new NamedFilter();
-            FilterValuesTerm filterTerm = new FilterValuesTerm();
-            filterTerm.Term = TermOf("org_gui_description");
-            filterTerm.FilterValues.Add(orgArea);
-            parameters.FilterSettings.FilterTerms.Add(filterTerm);
+            parameters.FilterSettings.FilterTerms.AddRange(filterTerms);
             return parameters;
+        }
+
+        private static FilterValuesTerm Values(string term, params string[] values)
+        {
+            FilterValuesTerm filterTerm = new FilterValuesTerm();
+            filterTerm.Term = TermOf(term);
+            filterTerm.FilterValues.AddRange(values);
+            return filterTerm;
         }
 
         private static List<List<string>> SheetRows(SpreadsheetDocument document, string sheetName)

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using DocumentFormat.OpenXml;
@@ -153,7 +154,8 @@ namespace ACE.ReportLib
         /// <summary>
         /// One StatRptDispatcherI call per period of the period list. The header row of the first
         /// call gives the columns; the filter's org areas, sub areas and errands go to the server
-        /// as the report engine sends them.
+        /// as the report engine sends them, and the rows kept are those that pass every term of
+        /// the filter, as the engine's record selection keeps them.
         /// </summary>
         private static StatCollectionData GetData(StandardReport report, ReportParameters rparams)
         {
@@ -222,7 +224,34 @@ namespace ACE.ReportLib
                     header = false;
                 }
             }
+            if (rparams.FilterSettings != null)
+                data.ResultSet.RemoveAll(row => !rparams.FilterSettings.FilterTerms.TrueForAll(filterTerm => Selects(filterTerm, data, row)));
             return data;
+        }
+
+        /// <summary>
+        /// Whether the row passes the term as the report engine's record selection tests it: the
+        /// term's column holds one of a value term's values, or a number inside an Int or Double
+        /// interval term's bounds (an empty bound is open), outside them when not Include. A term
+        /// without values or bounds, or without a column in the data, passes every row.
+        /// </summary>
+        private static bool Selects(FilterTerm filterTerm, StatCollectionData data, ValueList row)
+        {
+            int column = data.ResultSetMetaData.FindIndex(m => m.ColumnName == filterTerm.Term.DbName);
+            if (column < 0)
+                return true;
+            FilterValuesTerm valuesTerm = filterTerm as FilterValuesTerm;
+            if (valuesTerm != null)
+                return valuesTerm.FilterValues.Count == 0 || valuesTerm.FilterValues.Contains(row[column].ToString());
+            FilterIntervalTerm intervalTerm = (FilterIntervalTerm)filterTerm;
+            bool numeric = intervalTerm.Term.TermDatatype == TermDataType.Int || intervalTerm.Term.TermDatatype == TermDataType.Double;
+            if (!numeric || intervalTerm.LowerValue + intervalTerm.UpperValue == "")
+                return true;
+
+            double value = row[column].ToFloat();
+            bool inside = (intervalTerm.LowerValue == "" || value >= double.Parse(intervalTerm.LowerValue, CultureInfo.InvariantCulture))
+                && (intervalTerm.UpperValue == "" || value <= double.Parse(intervalTerm.UpperValue, CultureInfo.InvariantCulture));
+            return inside == intervalTerm.Include;
         }
 
         /// <summary>
