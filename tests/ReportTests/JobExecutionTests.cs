@@ -1,15 +1,18 @@
 using System;
 using System.IO;
+using System.Linq;
 using ACE.ReportGui;
 using ACE.ReportLib;
+using DocumentFormat.OpenXml.Packaging;
 using Xunit;
 using static ACE.Tests.ServerFixture;
 
 namespace ACE.Tests
 {
     /// <summary>
-    /// The batch mode's library part: the job found by its id among the jobs of the login, and
-    /// the report parameters and export place made from it.
+    /// The batch mode's library part: the job found by its id among the jobs of the login, the
+    /// report parameters and export place made from it, and the workbook of a standard report
+    /// without an engine layout.
     /// </summary>
     [Collection("server")]
     public class JobExecutionTests
@@ -43,6 +46,28 @@ namespace ACE.Tests
             finally
             {
                 job.DeleteAndSave();
+            }
+        }
+
+        [Fact]
+        public void ExcelReportJobPutsItsWorkbookInTheJobsFolder()
+        {
+            ReportJob job = NewJob("Test Excel job");
+            job.TimePeriod = new AbsoluteTimePeriod(job.TimeUnit, "20240304-20240305");
+            job.ExportParameters = new FileExportParameters { Format = ReportExportFormat.REBUILD, FileDirType = ReportExportFileDirType.JOB, FileDirName = "calls", FileName = "answered" };
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string dir = JobExecution.ExportDir(job, folder, DateTime.Now);
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string file = JobExecution.ExportExcel(job, dir);
+                Assert.Equal(Path.Combine(folder, "calls", "answered.xlsx"), file);
+                using (SpreadsheetDocument document = SpreadsheetDocument.Open(file, false))
+                    Assert.Equal(2, document.WorkbookPart.WorksheetParts.Count());
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
             }
         }
     }

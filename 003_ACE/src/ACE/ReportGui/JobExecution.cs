@@ -38,18 +38,25 @@ namespace ACE.ReportGui
             // The run is written to the job's log: started, then finished or failed.
             DbPort.RptSrvLogAdd(job.Id, JobLogEventType.started, true, "");
             CrystalControl crc = new CrystalControl();
+            string file = dir + ExportFile(job);
             try
             {
                 if (dir != "")
                     Directory.CreateDirectory(dir);
-                crc.Report = job.Report;
-                crc.ReportParameters = MakeReportParameters(job);
-                crc.ReportFormat = export.Format;
-                crc.ReportExportDir = dir;
-                crc.ReportExportFile = ExportFile(job);
-                crc.ExportReport();
+                // As the filter panel shows it: a standard report without an engine layout in Excel.
+                if (job.Report.GetLayoutType() != LayoutType.StandardCrystalLayout && job.Report is StandardReport)
+                    file = ExportExcel(job, dir);
+                else
+                {
+                    crc.Report = job.Report;
+                    crc.ReportParameters = MakeReportParameters(job);
+                    crc.ReportFormat = export.Format;
+                    crc.ReportExportDir = dir;
+                    crc.ReportExportFile = ExportFile(job);
+                    crc.ExportReport();
+                }
                 if (export is EmailExportParameters)
-                    SendMail(job, export as EmailExportParameters, crc.ReportExportDir + crc.ReportExportFile);
+                    SendMail(job, export as EmailExportParameters, file);
             }
             catch (Exception e)
             {
@@ -60,8 +67,8 @@ namespace ACE.ReportGui
             {
                 crc.ShutDown(null, null);
             }
-            DbPort.RptSrvLogAdd(job.Id, JobLogEventType.finished, true, crc.ReportExportDir + crc.ReportExportFile);
-            LogHandler.Log("JobExecution", "RunJob", "Job exported [job, file]", job.GuiName, crc.ReportExportDir + crc.ReportExportFile);
+            DbPort.RptSrvLogAdd(job.Id, JobLogEventType.finished, true, file);
+            LogHandler.Log("JobExecution", "RunJob", "Job exported [job, file]", job.GuiName, file);
 
             Application.Current.Shutdown();
         }
@@ -82,6 +89,19 @@ namespace ACE.ReportGui
                 mail.Attachments.Add(new Attachment(file));
                 smtp.Send(mail);
             }
+        }
+
+        /// <summary>
+        /// The workbook of a standard report without an engine layout, made by ReportExcel with the
+        /// job's parameters and moved into dir under the name ExportFile gives, as a workbook
+        /// (.xlsx); returns its path.
+        /// </summary>
+        public static string ExportExcel(ReportJob job, string dir)
+        {
+            string file = dir + Path.ChangeExtension(ExportFile(job), "xlsx");
+            File.Delete(file);
+            File.Move(ReportExcel.CreateExcelReport((StandardReport)job.Report, MakeReportParameters(job)), file);
+            return file;
         }
 
         /// <summary>
