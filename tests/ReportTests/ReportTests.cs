@@ -101,6 +101,16 @@ namespace ACE.Tests
         }
 
         [Fact]
+        public void RemovingNoReportFromAListRemovesNothing()
+        {
+            // CustomSelect unticks the favourite box when the type turns to collections.
+            ReportList favorites = new ReportList("favorite");
+            favorites.Add(DbPort.DbCache.AllStdReports[0]);
+            favorites.Remove(null);
+            Assert.True(favorites.IsFavoriteReport(DbPort.DbCache.AllStdReports[0]));
+        }
+
+        [Fact]
         public void EngineLayoutsComeFromTheServer()
         {
             StandardReport report = DbPort.DbCache.AllStdReports.Find(r => r.GuiName == "Calls per agent");
