@@ -142,7 +142,11 @@ namespace CrystalDecisions.CrystalReports.Engine
 
 		public bool HasRecords
 		{
-			get { return SelectedData() != null && SelectedData().Tables.Cast<DataTable>().Any(t => t.Rows.Count > 0); }
+			get
+			{
+				DataSet data = SelectedData();
+				return data != null && data.Tables.Cast<DataTable>().Any(t => t.Rows.Count > 0);
+			}
 		}
 
 		/// <summary>
