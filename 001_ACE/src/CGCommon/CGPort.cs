@@ -159,10 +159,11 @@ namespace ACE.CGCommon
             // This runs on the port thread, posted by the read's callback; it only finishes the
             // read and posts the real work.
             if (stream == null) return;
-            // A result from an older read is only logged and still processed.
+            // A result from an older read is dropped: its link was closed or replaced meanwhile.
             if (ar != latestAr)
             {
                 LogHandler.LogDebug(this, "handleData", "Result on old BeginRead");
+                return;
             }
 
             //
@@ -181,7 +182,7 @@ namespace ACE.CGCommon
                     byte[] trimmedBuffer = new byte[bytesReceived];
                     Array.Copy(buffer, trimmedBuffer, bytesReceived);
 
-                    Post(new CGMsgHandler.EventMsg(() => this.doHandleData(trimmedBuffer)));
+                    Post(new CGMsgHandler.EventMsg(() => this.doHandleData(trimmedBuffer, ar)));
                 }
                 else
                 {
@@ -219,9 +220,9 @@ namespace ACE.CGCommon
 
         private void doConnect(string host,int port)
         {
-            // Reconnecting always drops the current link first, so only one socket and one pending
-            // read exist at a time.
-            if (connected) doDisconnect();
+            // Reconnecting always drops the current link first, connected or not, so only one
+            // socket and one pending read exist at a time.
+            doDisconnect();
 
             try
             {
@@ -270,14 +271,14 @@ namespace ACE.CGCommon
         /// <summary>
         /// Parses received data and asks for more.
         /// </summary>
-        private void doHandleData(byte[] buffer)
+        private void doHandleData(byte[] buffer, IAsyncResult ar)
         {
             // The next read is requested only after parsing, so reads and parsing stay strictly
             // ordered and at most one read is pending.
             parser.Parse(buffer);
 
-            // Ask again
-            askSocketForData();
+            // Ask again, unless the link the chunk came on was closed or replaced meanwhile
+            if (ar == latestAr) askSocketForData();
         }
 
     }

@@ -160,14 +160,15 @@ namespace ACE.CGCommon
         //----------------------------------
         private void handleData(IAsyncResult ar)
         {
-            // Runs on an I/O completion thread. A null stream means the link was already closed,
-            // so the result is dropped.
+            // Runs on the port's thread, posted by the read's callback. A null stream means the
+            // link was already closed, so the result is dropped.
             if (stream == null) return;
 
-            // This is only logged. Such a result is still read and its data still handed on.
+            // A result of an older read is dropped too: its link was closed or replaced meanwhile.
             if (ar != latestAr)
             {
                 LogHandler.LogDebug(this, "handleData", "Result on old BeginRead");
+                return;
             }
 
             try
@@ -185,7 +186,7 @@ namespace ACE.CGCommon
                     Array.Copy(buffer, trimmedBuffer, bytes);
                     // Parsing is handed to the port's thread, which also issues the next read, so
                     // only one read is pending at a time.
-                    Post(new EventMsg(() => doHandleData(trimmedBuffer)));
+                    Post(new EventMsg(() => doHandleData(trimmedBuffer, ar)));
                 }
                 else
                 {
@@ -222,8 +223,9 @@ namespace ACE.CGCommon
         //----------------------------------
         private void doConnect(string host, int port)
         {
-            // Any open link is dropped first, so only one socket is active at a time.
-            if (connected) doDisconnect();
+            // Any earlier link is dropped first, open or not, so only one socket is active at a
+            // time.
+            doDisconnect();
 
             try
             {
@@ -255,17 +257,18 @@ namespace ACE.CGCommon
         private void askSocketForData()
         {
             byte[] buffer = new byte[buffersize];
-            // The buffer goes in as the async state so handleData can read the bytes from it.
-            latestAr = stream.BeginRead(buffer, 0, buffersize, handleData, buffer);
+            // The buffer goes in as the async state so handleData can read the bytes from it. The
+            // callback is posted, so handleData runs on the port's thread after latestAr is set.
+            latestAr = stream.BeginRead(buffer, 0, buffersize, ar => Post(new EventMsg(() => handleData(ar))), buffer);
         }
 
         //----------------------------------
-        private void doHandleData(byte[] buffer)
+        private void doHandleData(byte[] buffer, IAsyncResult ar)
         {
             parser.Parse(buffer);
             // The next read starts only after this chunk is parsed, which keeps chunks in arrival
-            // order.
-            askSocketForData();
+            // order, and only while the link the chunk came on is still the current one.
+            if (ar == latestAr) askSocketForData();
         }
 
 
