@@ -13,7 +13,8 @@ namespace ACE.Tests
 {
     /// <summary>
     /// The login dialog's jobs: connect and log in, a refused password, single sign-on, the
-    /// password change, and a connection whose server does not answer.
+    /// password change, a connection whose server does not answer, and the machine settings that a
+    /// start copies down.
     /// </summary>
     [Collection("server")]
     public class LoginTests
@@ -120,6 +121,26 @@ namespace ACE.Tests
                 }
             }
             Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\ACE\Connections\nothing");
+        }
+
+        [Fact]
+        public void MachineStampWithoutConnectionsKeepsTheUsersConnections()
+        {
+            using (RegistryKey machine = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\ACE"))
+                machine.SetValue("LatestUpdate", "20240101 12:00:00");
+            try
+            {
+                // A start: CGRegistry syncs the machine's settings down to the user once.
+                typeof(CGRegistry).TypeInitializer.Invoke(null, null);
+                Assert.Equal(ServerFixture.ConnectionName, CGRegistry.Connections.DefaultConnection.Name);
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\ACE");
+                using (RegistryKey user = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\ACE", true))
+                    user.DeleteValue("LatestSyncToLocalMachine", false);
+                Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\ACE\Logging", false);
+            }
         }
 
         /// <summary>

@@ -87,7 +87,9 @@ namespace ACE.Registry
             if (latestSession != null)
             {
                 // An absent value returns an empty string, the same as an absent key.
-                return (string)latestSession.GetValue(VALUE_LATEST_USERNAME, "");
+                string userId = (string)latestSession.GetValue(VALUE_LATEST_USERNAME, "");
+                latestSession.Close();
+                return userId;
             }
             else
             {
@@ -113,7 +115,9 @@ namespace ACE.Registry
             RegistryKey latestSession = hkey.OpenSubKey(latestSessionPath);
             if (latestSession != null)
             {
-                return (string)latestSession.GetValue(CGRegistry.VALUE_LATEST_LOGINSTR, "");
+                string loginStr = (string)latestSession.GetValue(CGRegistry.VALUE_LATEST_LOGINSTR, "");
+                latestSession.Close();
+                return loginStr;
             }
             else
             {
@@ -168,18 +172,27 @@ namespace ACE.Registry
             // Without machine-wide settings or a LatestUpdate stamp there is nothing to sync, and
             // the objects built from CurrentUser are kept.
             if (hkLocalMachine == null)
+            {
+                if (hkCurrentUserSettings != null)
+                    hkCurrentUserSettings.Close();
                 return; // nothing to copy
+            }
 
             // Check timestamps
             string localMachineLatestUpdate = (string)hkLocalMachine.GetValue(VALUE_LATEST_UPDATE_TIMESTAMP, "");
             hkLocalMachine.Close();
 
             if (string.IsNullOrWhiteSpace(localMachineLatestUpdate))
+            {
+                if (hkCurrentUserSettings != null)
+                    hkCurrentUserSettings.Close();
                 return;
+            }
 
-            // Parsing is exact; a stamp in any other format throws from this static constructor,
-            // which makes CGRegistry unusable for the rest of the process.
-            DateTime latestLocalMachineUpdate = DateTime.ParseExact(localMachineLatestUpdate, "yyyyMMdd HH:mm:ss", CultureInfo.CurrentCulture);
+            // Parsing is exact, with colons whatever the culture; a stamp in any other format
+            // throws from this static constructor, which makes CGRegistry unusable for the rest of
+            // the process.
+            DateTime latestLocalMachineUpdate = DateTime.ParseExact(localMachineLatestUpdate, "yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture);
             DateTime latestCurrentUserSync;
             bool updateCurrentUserConnections = false;
 
@@ -198,7 +211,7 @@ namespace ACE.Registry
 
                 if (!string.IsNullOrWhiteSpace(timeStampCurrentUserSync))
                 {
-                    latestCurrentUserSync = DateTime.ParseExact(timeStampCurrentUserSync, "yyyyMMdd HH:mm:ss", CultureInfo.CurrentCulture);
+                    latestCurrentUserSync = DateTime.ParseExact(timeStampCurrentUserSync, "yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture);
 
                     // Only a strictly newer machine stamp triggers a full copy; an equal stamp
                     // means the user copy is current.
@@ -291,11 +304,15 @@ namespace ACE.Registry
                 try
                 {
                     // Don'to overwrite any old settings.
-                    if (dest.OpenSubKey(subKeyName) == null)
+                    RegistryKey subKeyExisting = dest.OpenSubKey(subKeyName);
+                    if (subKeyExisting == null)
                     {
                         RegistryKey subkeyD = dest.CreateSubKey(subKeyName);
                         CopyKeyTree(subKeyS, subkeyD);
+                        subkeyD.Close();
                     }
+                    else
+                        subKeyExisting.Close();
                 }
                 finally
                 {
@@ -318,6 +335,8 @@ namespace ACE.Registry
                 {
                     RegistryKey newHKLM = localMachine.CreateSubKey(KEY_PROD_ROOT);
                     CopyKeyTree(legacyHKLM, newHKLM);
+                    newHKLM.Close();
+                    legacyHKLM.Close();
                 }
             }
             catch { }
@@ -329,6 +348,8 @@ namespace ACE.Registry
                 {
                     RegistryKey newHKCU = hkCU.CreateSubKey(KEY_PROD_ROOT);
                     CopyKeyTree(legacyHKCU, newHKCU);
+                    newHKCU.Close();
+                    legacyHKCU.Close();
                 }
             }
             catch { }
@@ -336,7 +357,8 @@ namespace ACE.Registry
 
         /// <summary>
         /// Replaces the user's whole Connections tree with the machine's: deletion first means
-        /// connections removed on the machine also disappear for the user.
+        /// connections removed on the machine also disappear for the user. A machine without a
+        /// Connections key leaves the user's as they are.
         /// </summary>
         private static void CopyConnections(string latestUpdate)
         {
@@ -345,6 +367,8 @@ namespace ACE.Registry
 
             // Get registry roots.
             RegistryKey hkLMConn = localMachine.OpenSubKey(CGRegistry.KEY_CONN_PATH);
+            if (hkLMConn == null)
+                return;
             // Opened writable because the Connections subtree is deleted and recreated, and the
             // sync stamp is written, under this key.
             RegistryKey hkCUConn = currentUser.OpenSubKey(CGRegistry.KEY_PROD_ROOT, true);
@@ -703,7 +727,7 @@ namespace ACE.Registry
                 // Delete all old values
                 foreach (ConnectionPointList.ConnectionPoint oldEndpoint in connectionPoints)
                 {
-                    connKey.DeleteSubKeyTree(oldEndpoint.Adress);
+                    connKey.DeleteSubKeyTree(oldEndpoint.Adress, false);
                 }
 
                 foreach (ConnectionPointList.ConnectionPoint newEndpoint in newConnectionPoints)
@@ -715,8 +739,9 @@ namespace ACE.Registry
 
                 connKey.Close();
 
-                // The given list itself is stored, not a copy.
-                connectionPoints = newConnectionPoints;
+                // A copy is stored, so the caller may still consume its list, for example with Next.
+                connectionPoints = new ConnectionPointList();
+                connectionPoints.AddRange(newConnectionPoints);
             }
             catch { }
         }

@@ -70,7 +70,9 @@ namespace ACE.Registry
             RegistryKey rkLastSession = currentUser.OpenSubKey(lastSessionPath);
             if (rkLastSession != null)
             {
-                return (string)rkLastSession.GetValue(VALUE_LATEST_USERNAME, "");
+                string userId = (string)rkLastSession.GetValue(VALUE_LATEST_USERNAME, "");
+                rkLastSession.Close();
+                return userId;
             }
             else
             {
@@ -110,16 +112,22 @@ namespace ACE.Registry
             // Without a machine key or a LatestUpdate stamp, the user settings are read as they
             // stand.
             if (rkLocalMachine == null)
+            {
+                if (rkCurrent != null) rkCurrent.Close();
                 return;
+            }
 
             string lastUpdate = (string)rkLocalMachine.GetValue(VALUE_LATEST_UPDATE_TIMESTAMP, "");
             rkLocalMachine.Close();
             if (string.IsNullOrWhiteSpace(lastUpdate))
+            {
+                if (rkCurrent != null) rkCurrent.Close();
                 return;
+            }
             
-            // The stamp must match "yyyyMMdd HH:mm:ss", for example "20240131 08:05:00". Any other
-            // form throws here, inside the type initializer.
-            DateTime lastUpdateDT = DateTime.ParseExact(lastUpdate, "yyyyMMdd HH:mm:ss", System.Globalization.CultureInfo.CurrentCulture);
+            // The stamp must match "yyyyMMdd HH:mm:ss", for example "20240131 08:05:00", with
+            // colons in any culture. Any other form throws here, inside the type initializer.
+            DateTime lastUpdateDT = DateTime.ParseExact(lastUpdate, "yyyyMMdd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 
             bool updateDone = false;
             if (rkCurrent == null)
@@ -135,7 +143,7 @@ namespace ACE.Registry
 
                 if (!string.IsNullOrWhiteSpace(lastSync))
                 {
-                    DateTime lastSyncDT = DateTime.ParseExact(lastSync, "yyyyMMdd HH:mm:ss", System.Globalization.CultureInfo.CurrentCulture);
+                    DateTime lastSyncDT = DateTime.ParseExact(lastSync, "yyyyMMdd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                     if (lastUpdateDT > lastSyncDT)
                     {
                         updateDone = true;
@@ -220,11 +228,12 @@ namespace ACE.Registry
             foreach (var subKeyName in source.GetSubKeyNames())
             {
                 using (var sourceSubKey = source.OpenSubKey(subKeyName))
+                using (var existingSubKey = dest.OpenSubKey(subKeyName))
                 {
-                    if (dest.OpenSubKey(subKeyName) == null)
+                    if (existingSubKey == null)
                     {
-                        var destSubKey = dest.CreateSubKey(subKeyName);
-                        CopyKeyTree(sourceSubKey, destSubKey);
+                        using (var destSubKey = dest.CreateSubKey(subKeyName))
+                            CopyKeyTree(sourceSubKey, destSubKey);
                     }
                 }
             }
@@ -246,6 +255,8 @@ namespace ACE.Registry
                 {
                     var rkLocalMachineNew = localMachine.CreateSubKey(KEY_PROD_ROOT);
                     CopyKeyTree(lkLocalMachineLegacy, rkLocalMachineNew);
+                    rkLocalMachineNew.Close();
+                    lkLocalMachineLegacy.Close();
                 }
             }
             catch
@@ -263,6 +274,8 @@ namespace ACE.Registry
                 {
                     var rkCurrentUserNew = currentUser.CreateSubKey(KEY_PROD_ROOT);
                     CopyKeyTree(lkCurrentUserLegacy,rkCurrentUserNew);
+                    rkCurrentUserNew.Close();
+                    lkCurrentUserLegacy.Close();
                 }
             }
             catch
@@ -280,6 +293,9 @@ namespace ACE.Registry
             RegistryKey rkLocalMachine = Microsoft.Win32.Registry.LocalMachine;
             RegistryKey rkCurrentUser = Microsoft.Win32.Registry.CurrentUser;
             RegistryKey rkConnectionsSource = rkLocalMachine.OpenSubKey(KEY_CONN_PATH);
+            // A machine without a Connections key leaves the user's connections as they are.
+            if (rkConnectionsSource == null)
+                return;
             RegistryKey rkACERoot = rkCurrentUser.OpenSubKey(KEY_PROD_ROOT, true);
 
             RegistryKey rkACEExistingConnections = rkACERoot.OpenSubKey(KEY_CONN_NAME);
@@ -674,9 +690,10 @@ namespace ACE.Registry
                 // Remove old entries
                 foreach (ConnectionPointList.ConnectionPoint endpoint in connectionPoints)
                 {
-                    // The old endpoints are deleted before the new ones are written. A failure
-                    // part way is swallowed, and the in-memory list is then left unchanged.
-                    rkConnection.DeleteSubKeyTree(endpoint.Adress);
+                    // The old endpoints are deleted before the new ones are written; one already
+                    // missing is no failure. A failure part way is swallowed, and the in-memory
+                    // list is then left unchanged.
+                    rkConnection.DeleteSubKeyTree(endpoint.Adress, false);
                 }
 
                 // Add new entries
@@ -688,7 +705,9 @@ namespace ACE.Registry
                 }
 
                 rkConnection.Close();
-                connectionPoints = newConnectionPoints;
+                // A copy is kept, so the caller may still consume its list with Next().
+                connectionPoints = new ConnectionPointList();
+                connectionPoints.AddRange(newConnectionPoints);
             }
             catch
             {
