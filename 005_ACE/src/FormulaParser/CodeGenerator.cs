@@ -335,12 +335,24 @@ namespace ACE.FormulaParser
                         s.Append(")");
                         break;
 
-                    // Plus and minus need no brackets here, since the parser builds left-nested
-                    // chains and products bind tighter anyway.
+                    // The parser builds left-nested chains and products bind tighter, so only a
+                    // sum or difference subtracted gets brackets: a-(b+c) would print as a-b+c.
                     default:
                         GenerateCodeWorker(formulaType, rep, s, dualOperator.LeftOperand);
                         s.Append(dualOperator.Operator);
-                        GenerateCodeWorker(formulaType, rep, s, dualOperator.RightOperand);
+
+                        if (dualOperator.Operator == "-" && dualOperator.RightOperand is SyntaxDualOperator &&
+                            ((dualOperator.RightOperand as SyntaxDualOperator).Operator == "+" ||
+                            (dualOperator.RightOperand as SyntaxDualOperator).Operator == "-"))
+                        {
+                            s.Append("(");
+                            GenerateCodeWorker(formulaType, rep, s, dualOperator.RightOperand);
+                            s.Append(")");
+                        }
+                        else
+                        {
+                            GenerateCodeWorker(formulaType, rep, s, dualOperator.RightOperand);
+                        }
                         break;
                 }
 

@@ -175,13 +175,16 @@ namespace ACE.FormulaParser
 
         private void Parse()
         {
+            CurrentPos = 0;
             SkipWhiteSpace();
 
-            syntaxTree = Expression();
+            SyntaxNode tree = Expression();
 
             // The whole input must be consumed; trailing tokens such as an unmatched ")" are an
-            // error.
+            // error, and then no tree is kept, so the next read parses again from the start.
             AssertToken(TokenKind.EOF);
+
+            syntaxTree = tree;
         }
 
         private void SkipWhiteSpace()
@@ -301,15 +304,15 @@ namespace ACE.FormulaParser
 
                     AdvanceToken();
 
-                    // The right side is parsed recursively as a full Expression, so a-b-c is first
-                    // built as a-(b-c) here.
-                    SyntaxNode rightTerm = Expression();
+                    // The right side is one term; further terms are added by the loop below, so
+                    // a-b-c is built as (a-b)-c.
+                    SyntaxNode rightTerm = Term();
 
                     binaryOp.LeftOperand = leftTerm;
                     binaryOp.RightOperand = rightTerm;
 
-                    // Checks run after the right side is parsed, so errors in later parts of the
-                    // formula are reported before one on the left.
+                    // Checks run after the right term is parsed, so an error in it is reported
+                    // before one on the left.
                     AssertNotSpecialOrString(leftTerm);
                     // Plus and minus accept no constants: "x+1" is rejected while "x*2" is
                     // allowed.
@@ -317,7 +320,6 @@ namespace ACE.FormulaParser
                     AssertNotSpecialOrString(rightTerm);
                     AssertNotConstant(rightTerm);
 
-                    // After the recursive call has consumed every + and -, this loop never runs.
                     while ((CurrentToken.Kind == TokenKind.Symbol) &&
                         (CurrentToken.Value == "+" || CurrentToken.Value == "-"))
                     {
@@ -326,9 +328,7 @@ namespace ACE.FormulaParser
 
                         AdvanceToken();
 
-                        // Factor is read here rather than Term, so a product after a further + or
-                        // - would not be grouped.
-                        SyntaxNode rightFactor = Factor();
+                        SyntaxNode rightFactor = Term();
 
                         binaryOpOuter.LeftOperand = binaryOp;
                         binaryOpOuter.RightOperand = rightFactor;
