@@ -48,7 +48,7 @@ namespace ACE.ReportLib
                     case "-job":            // Special mode, job to export
                         try
                         {
-                            JobId = Convert.ToInt16(ParseArg(i + 1, e.Args));
+                            JobId = Convert.ToInt32(ParseArg(i + 1, e.Args));
                         }
                         catch (Exception)
                         {
