@@ -94,8 +94,8 @@ namespace ACE.ReportLib
             if (!handleInternal(msg) && MsgHandler != null)
             {
                 // The handler property is read again inside the lambda, so a value changed in
-                // between is the one that gets invoked.
-                Owner.RunCode(() => { MsgHandler.Invoke(msg); });
+                // between is the one that gets invoked, and none if it was set to null.
+                Owner.RunCode(() => { MsgHandler?.Invoke(msg); });
             }
         }
 
@@ -245,7 +245,9 @@ namespace ACE.ReportLib
         /// </summary>
         private void startKeepAlive(int timeout)
         {
-            // Each successful init reply creates a new timer without stopping the previous one.
+            // Each successful init reply creates a new timer and disposes of the previous one.
+            if (keepAlive != null)
+                keepAlive.Dispose();
             keepAlive = new Timer((s) =>
             {
                 // The tick hands its work to the port's thread so the counter is updated on one
