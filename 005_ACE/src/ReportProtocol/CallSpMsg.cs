@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 
 using ACE.InformantAPI;
 using ACE.ReportLib;
@@ -43,8 +44,8 @@ namespace ACE.ReportProtocol
         }
         private string resultFormat;
         /// <summary>
-        /// The counter is shared by every instance and has no locking, so simultaneous construction
-        /// on several threads can reuse an id.
+        /// The counter is shared by every instance and taken atomically, so construction on several
+        /// threads at once gives each call its own id.
         /// </summary>
         static int reqIdCounter = 0;
         private MetaList inParams;
@@ -66,7 +67,7 @@ namespace ACE.ReportProtocol
         {
             // The request id is what IsValidReply compares, so each call must be unique among
             // requests in flight.
-            reqId = (reqIdCounter++).ToString();
+            reqId = (Interlocked.Increment(ref reqIdCounter) - 1).ToString();
             this.kvList = new KeyValueList();
             kvList["name"] = new Literal(procName);
             kvList["requestId"] = new Literal(reqId);
