@@ -590,14 +590,13 @@ namespace ACE.ReportEngine
 		}
 
 		/// <summary>
-		/// fieldValue.Length is read before the null check, so a null value throws. The second
-		/// assignment replaces the truncated text with the full value, so no truncation actually
-		/// takes effect.
+		/// A null value gives an empty text. The second assignment replaces the truncated text
+		/// with the full value, so no truncation actually takes effect.
 		/// </summary>
 		private string CrystalString(string fieldValue)
 		{
 			string output = "";
-			int maxLength = fieldValue.Length;
+			int maxLength = (fieldValue == null) ? 0 : fieldValue.Length;
 			if (maxLength > MaxFilterStringLength)
 			{
 				maxLength = MaxFilterStringLength;
@@ -918,10 +917,12 @@ namespace ACE.ReportEngine
 							else
 							{
 								FilterValuesTerm filterValuesTerm = filterTerm as FilterValuesTerm;
-								// Only the first selected organisation is passed on. This assumes
-								// the term is a values filter with at least one value, because an
-								// interval term or an empty list would throw here.
-								OrgAreaParamValue = filterValuesTerm.FilterValues[0];
+								// Only the first selected organisation is passed on. An interval
+								// term or an empty list passes none.
+								if (filterValuesTerm != null && filterValuesTerm.FilterValues.Count > 0)
+								{
+									OrgAreaParamValue = filterValuesTerm.FilterValues[0];
+								}
 							}
 						}
 
@@ -1059,8 +1060,8 @@ namespace ACE.ReportEngine
 							foreach (VarValue value in values)
 							{
 								// Header names that match a term become typed columns. A term
-								// restricted to another time unit adds no column, which shifts
-								// later values onto the wrong columns.
+								// restricted to another time unit gets a string column, so the
+								// positions of later values stay aligned.
 								Term term = Report.StatCollection.Terms.Find(t => t.DbName == value.ToString());
 								if (term != null)
 								{
@@ -1083,6 +1084,10 @@ namespace ACE.ReportEngine
 											dataType = typeof(string);
 										}
 										myDataTable.Columns.Add(term.DbName, dataType);
+									}
+									else
+									{
+										myDataTable.Columns.Add(term.DbName, typeof(string));
 									}
 								}
 								else
