@@ -219,9 +219,8 @@ namespace ACE.ReportEngine
 				}
 			}
 
-			// This only catches a unit that was never found when FileName was not already set by
-			// an earlier load. A leftover FileName from before passes this check.
-			if (FileName == null)
+			// No unit for the chosen time unit fails, also when an earlier load left a FileName.
+			if (FileName == null || !stdReport.Units.Exists(u => u.TimeUnit == TimeUnit))
 			{
 				throw new Exception("Standard report layout not found");
 			}
@@ -1184,7 +1183,7 @@ namespace ACE.ReportEngine
 		/// <summary>
 		/// This tests a formula by writing it into the first Data, Sum or Total field of the loaded
 		/// layout. It needs CheckFormulaInit to have loaded a tailored report first. If the check
-		/// throws, it returns false and leaves CheckFormulaError empty.
+		/// throws, it returns false with the exception's message in CheckFormulaError.
 		/// </summary>
 		public bool CheckFormula(string formulaText, FormulaType formulaType)
 		{
@@ -1212,9 +1211,9 @@ namespace ACE.ReportEngine
 				{
 					status = formulaField.Check(ref error);
 				}
-				catch
+				catch (Exception ex)
 				{
-					return false;
+					error = ex.Message;
 				}
 			}
 
