@@ -71,6 +71,12 @@ namespace ACE.StatTools
 			if (FileName == null)
 				throw new ParseException("No filename supplied", ParseReturnStatus.noFileNameSet);
 
+			// The previous parse's document is released before the next one is loaded.
+			if (CrystalDocument != null)
+			{
+				CrystalDocument.Close();
+				CrystalDocument.Dispose();
+			}
 			CrystalDocument = new ReportDocument();
 			try
 			{
