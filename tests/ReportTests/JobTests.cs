@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using ACE.CGCommon;
+using ACE.ReportGui;
 using ACE.ReportLib;
 using Xunit;
 using static ACE.Tests.ServerFixture;
@@ -107,6 +109,15 @@ namespace ACE.Tests
             RunOnceSchedule runOnce = new RunOnceSchedule { FirstDate = new DateTime(2024, 3, 16), StartTimeInDay = new DateTime(2024, 1, 1, 7, 5, 0) };
             Assert.Equal(new DateTime(2024, 3, 16, 7, 5, 0), runOnce.GetNextScheduledTime(now));
             Assert.Null(runOnce.GetNextScheduledTime(new DateTime(2024, 3, 17)));
+        }
+
+        [Fact]
+        public void ActiveColumnOrdersUnscheduledAndDisabledJobsByName()
+        {
+            ReportJob unscheduled = NewJob("b");
+            unscheduled.Schedule = null;
+            ScheduledJobsComparer comparer = new ScheduledJobsComparer(ListSortDirection.Ascending, ScheduledJobsComparer.JobColumn.Active);
+            Assert.True(comparer.Compare(unscheduled, NewJob("a")) > 0);
         }
 
         /// <summary>

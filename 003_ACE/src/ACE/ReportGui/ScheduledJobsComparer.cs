@@ -125,12 +125,11 @@ namespace ACE.ReportGui
                     case JobColumn.JobName:
                         // Compare JobName
                         return sortDirection * CompareStrings(jx.GuiName, jy.GuiName);
-                    // A job without a schedule counts as inactive, yet two unscheduled jobs and a
-                    // scheduled-but-disabled job are not treated as ties, so an unscheduled job
-                    // and a disabled one are ordered against each other by the bool comparison.
+                    // A job without a schedule counts as inactive, so an unscheduled job and a
+                    // disabled one tie and are ordered by the job name.
                     case JobColumn.Active:
                         // Sort on active and then jobName
-                        if ((jx.Schedule == null && jy.Schedule == null) || (jx.Schedule != null && jy.Schedule != null && jx.Schedule.ScheduleEnabled == jy.Schedule.ScheduleEnabled))
+                        if ((jx.Schedule != null && jx.Schedule.ScheduleEnabled) == (jy.Schedule != null && jy.Schedule.ScheduleEnabled))
                         {
                             // If the jobs are both active or inactive then compare the job names
                             return CompareGuiName(jx.GuiName, jy.GuiName);
