@@ -1,13 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using ACE.ReportGui;
 using ACE.ReportGui.GuiControls;
 using Xunit;
 
 namespace ACE.Tests
 {
     /// <summary>
-    /// The GUI's checks that need no WPF: the day numbers of a monthly schedule and the e-mail
-    /// recipients of a job.
+    /// The GUI's checks that need no WPF: the day numbers of a monthly schedule, the e-mail
+    /// recipients of a job and the in-place sort of a bound collection.
     /// </summary>
     public class GuiTests
     {
@@ -27,6 +29,14 @@ namespace ACE.Tests
         public void NumberedDaysRefusesBadText(string text)
         {
             Assert.ThrowsAny<Exception>(() => new NumberedDays(text));
+        }
+
+        [Fact]
+        public void SortOrdersACollectionWithEqualItems()
+        {
+            ObservableCollection<int> items = new ObservableCollection<int> { 3, 1, 2, 1 };
+            items.Sort();
+            Assert.Equal(new[] { 1, 1, 2, 3 }, items);
         }
 
         [Fact]

@@ -7,14 +7,15 @@ namespace ACE.ReportGui
   static class Extensions
   {
     /// <summary>
-    /// Moves items in place so bound views see Move notifications, not a reset.
+    /// Moves items in place so bound views see Move notifications, not a reset. Each item is
+    /// looked up among those not yet placed, so equal items do not undo the order.
     /// </summary>
     public static void Sort<T>(this ObservableCollection<T> collection) where T : IComparable
     {
       var sorted = collection.OrderBy(x => x).ToList();
 
       for (int i = 0; i < sorted.Count(); i++)
-        collection.Move(collection.IndexOf(sorted[i]), i);
+        collection.Move(i + collection.Skip(i).ToList().IndexOf(sorted[i]), i);
     }
   }
 }
