@@ -404,10 +404,15 @@ namespace ACE.ReportGui.GuiControls
             try
             {
                 // While this is set, dgJobs_SelectionChanged returns at once. Without it, the
-                // Remove/Insert in RefreshJobInGrid would change the selection and re-enter the
-                // save-or-cancel prompt mid-save.
+                // row replacement and the Remove/Insert in RefreshJobInGrid would change the
+                // selection and re-enter the save-or-cancel prompt mid-save.
                 saveInProgress = true;
                 clonedJob.SaveToDb();
+                // The saved clone takes the job's place in the grid, so a new job keeps the Id
+                // the database gave it and the grid and fields show what was saved.
+                ObservableCollection<ReportJob> jobs = dgJobs.ItemsSource as ObservableCollection<ReportJob>;
+                jobs[jobs.IndexOf(currentJob)] = clonedJob;
+                currentJob = clonedJob;
                 RefreshJobInGrid();
                 saveInProgress = false;
 
@@ -521,8 +526,9 @@ namespace ACE.ReportGui.GuiControls
                             int index = dgJobs.Items.IndexOf(currentJob);
                             ObservableCollection<ReportJob> jobList = dgJobs.ItemsSource as ObservableCollection<ReportJob>;
 
+                            // The saved clone goes back in the job's place.
                             jobList.Remove(currentJob);
-                            jobList.Insert(index, currentJob);
+                            jobList.Insert(index, clonedJob);
                         }
                         catch (StoredProcedureException sx)
                         {
@@ -1103,8 +1109,9 @@ namespace ACE.ReportGui.GuiControls
                 clonedJob.ExportParameters = fep;
             }
 
-            // Save is enabled only for a job whose DbSaveStatus is NEW. Its next start time is
-            // computed from now, so it matches the schedule about to be saved.
+            // Save is enabled only for a job whose DbSaveStatus is NEW, which is Modified: a job
+            // never saved, or one that differs from the job it was cloned from. Its next start
+            // time is computed from now, so it matches the schedule about to be saved.
             if (clonedJob.DbSaveStatus == CGCommon.SaveStatus.NEW)
             {
                 clonedJob.Schedule.NextStartTime = clonedJob.Schedule.GetNextScheduledTime(DateTime.Now);
