@@ -88,7 +88,7 @@ namespace ACE.ReportGui.GuiControls
       tbReportName.Text = name;
       
       if (owner!= null) this.Owner = owner;
-      Init(report.Global);
+      Init(report.Global && !ShouldBeCopied);
     }
     
     private void Init (bool global)
@@ -96,9 +96,12 @@ namespace ACE.ReportGui.GuiControls
       // check if user has the right to publish reports
       bool statReportAccessRight = DbPort.DbCache.AccessFunctions.HasAccessFunction( AccessRight.ReportDialog, "statReport");
 
-      // Always starts as personal, even when the report being edited is global; the global
-      // argument is not used here.
-      rbPersonal.IsChecked = true;
+      // Starts as personal or global as the report being renamed is; a new report or a copy
+      // starts personal.
+      if (global)
+        rbGlobal.IsChecked = true;
+      else
+        rbPersonal.IsChecked = true;
 
       if (statReportAccessRight)
       {
@@ -158,16 +161,21 @@ namespace ACE.ReportGui.GuiControls
         }
       }
 
+      string oldName = Report.GuiName;
+      bool oldGlobal = Report.Global;
       Report.GuiName = name;
       Report.Global = (rbGlobal.IsChecked == true);
 
 			try
 			{
-      	// A failed save stops here, before any publication is written.
+      	// A failed save stops here, before any publication is written, and the report keeps
+      	// its old name and scope.
       	Report.SaveToDb();
       }
       catch (StoredProcedureException ex)
       {
+        Report.GuiName = oldName;
+        Report.Global = oldGlobal;
         SetStatus (StoredProcedureReturnStatusText.MapToText(ex));
         return;
       }
