@@ -109,12 +109,16 @@ namespace ACE.ReportGui
                 string eventSourceName = "ACE Report";
                 string logName = "Application";
                 // Creating an event source needs administrative rights, so this can throw when the
-                // source is not yet registered.
-                if (!EventLog.SourceExists(eventSourceName))
+                // source is not yet registered; the message is then dropped and the caller goes on.
+                try
                 {
-                    EventLog.CreateEventSource(eventSourceName, logName);
+                    if (!EventLog.SourceExists(eventSourceName))
+                    {
+                        EventLog.CreateEventSource(eventSourceName, logName);
+                    }
+                    EventLog.WriteEntry(eventSourceName, errorMessage, EventLogEntryType.Error, 1);
                 }
-                EventLog.WriteEntry(eventSourceName, errorMessage, EventLogEntryType.Error, 1);
+                catch { }
             }
         }
 
