@@ -324,12 +324,15 @@ namespace ACE.ReportGui.GuiControls
         }
 
         /// <summary>
-        /// Listed values come from either the current or the historic set. Saved filter values that
-        /// are not in that set are added as selected, so the saved selection is never dropped from
-        /// view.
+        /// Listed values come from either the current or the historic set. The selected values
+        /// (at first the saved filter values, later those selected in the dialog, added ones
+        /// among them) that are not in that set are added as selected, so the selection is never
+        /// dropped from view.
         /// </summary>
         private List<MyListBoxItem> GetListBoxItems()
         {
+            List<string> selectedValues = isInitialized ? lbFilterValues.SelectedItems.Cast<MyListBoxItem>().Select(i => i.Label).ToList()
+                : filterParam.FilterValuesTerm.FilterValues;
             List<string> possibleValues = null;
             // A null IsChecked matches neither branch and produces an empty base list.
             if (showHistoricValuesCheckBox.IsChecked == false)
@@ -352,11 +355,11 @@ namespace ACE.ReportGui.GuiControls
             // mit der FilterValues-Liste beginnen (is_shown==true)
             foreach (string value in possibleValues)
             {
-                bool selected = filterParam.FilterValuesTerm.FilterValues.Contains(value);
+                bool selected = selectedValues.Contains(value);
                 items.Add(new MyListBoxItem(value, selected));
             }
-            // die restliche Liste der gespeicherten Values hinzufügen. Vorher prüfen, ob diese vorhanden sind.
-            foreach (string value in filterParam.FilterValuesTerm.FilterValues)
+            // die restliche Liste der gewählten Values hinzufügen. Vorher prüfen, ob diese vorhanden sind.
+            foreach (string value in selectedValues)
             {
                 if (items.Find(item => item.Label == value) == null)
                 {
@@ -610,7 +613,7 @@ namespace ACE.ReportGui.GuiControls
 
         /// <summary>
         /// The same handler serves Checked and Unchecked. It rebuilds the list from either the
-        /// current or the historic values while keeping the saved selection.
+        /// current or the historic values while keeping the selection made in the dialog.
         /// </summary>
         private void ShowHistoricValuesCheckBox_Checked(object sender, RoutedEventArgs e)
         {
