@@ -1825,6 +1825,7 @@ namespace ACE.ReportGui.GuiControls
         {
             if (this.dgMainFilterParams.DataContext != null)
             {
+                bool cropped = false;
                 foreach (FilterParam fp in this.dgMainFilterParams.Items)
                 {
                     string oldGuiName = fp.CroppableGuiName;
@@ -1864,12 +1865,16 @@ namespace ACE.ReportGui.GuiControls
                         });
                     }
 
-                    // The grid is refreshed only when a text really changed, to avoid extra
-                    // refreshes.
+                    // The grid is refreshed once, after the loop that enumerates its items, and
+                    // only when a text really changed, to avoid extra refreshes.
                     if (fp.CroppableGuiName != oldGuiName || fp.CroppableShortValue != oldShortValue)
                     {
-                        this.dgMainFilterParams.Items.Refresh();
+                        cropped = true;
                     }
+                }
+                if (cropped)
+                {
+                    this.dgMainFilterParams.Items.Refresh();
                 }
             }
         }
