@@ -320,6 +320,7 @@ namespace ACE.ReportGui
         {
             // Removes the items, so Init must run again before the control is used.
             cbRef.ItemsSource = null;
+            tpItems.Clear();
             tbRef.Text = "";
         }
     }
