@@ -197,8 +197,8 @@ namespace ACE.ReportGui.GuiControls {
             LogHandler.LogError(this, "LoginUser", "Login error [message, exception]", ex.Message, ex);
             switch (ex.ErrorCode) {
                case ErrorCode.LOGIN_INVALID_CREDENTIALS:
-                  // Only invalid credentials re-enable OK so the user can retry; for the other
-                  // codes OK stays disabled after btnOk_Click turned it off.
+                  // Of the login codes only invalid credentials re-enable OK so the user can
+                  // retry; for the other codes OK stays disabled after btnOk_Click turned it off.
                   btnOk.IsEnabled = true;
                   SetStatus(CGException.Format(ReportLanguage.LOGIN_INVALID_CREDENTIALS_TEXT, ex.ErrorCode), true);
                   break;
@@ -224,10 +224,13 @@ namespace ACE.ReportGui.GuiControls {
             string s = String.Format(ReportLanguage.LOGIN_DATABASE_ERROR_FMT, StoredProcedureReturnStatusText.MapToText(ex));
             SetStatus(s, true);
             LogHandler.LogError(this, "LoginUser", "Login error [message, exception]", s, ex);
+            // A database or other error, e.g. a timeout, may pass: OK is given back for a retry.
+            btnOk.IsEnabled = true;
             returnStatus = false;
          } catch (Exception ex) {
             LogHandler.LogError(this, "LoginUser", "Login error [message, exception]", ex.Message, ex);
             SetStatus(ex.Message, true);
+            btnOk.IsEnabled = true;
             returnStatus = false;
          }
 
