@@ -261,11 +261,10 @@ namespace ACE.CGCommon
         {
             byte[] dataBuffer = new byte[buffersize];
             // The buffer is passed as async state so handleData can reach it without a shared
-            // field. The callback is handled on the port thread, and only while the link it was
-            // started on is the current one: a closed link's read cannot tear down a newer link to
-            // the same host.
-            NetworkStream readStream = stream;
-            latestAr = stream.BeginRead(dataBuffer, 0, buffersize, ar => Post(new CGMsgHandler.EventMsg(() => { if (readStream == stream) handleData(ar); })), dataBuffer);
+            // field. The callback is handled on the port thread, where handleData drops it unless
+            // it is the latest read: a closed link's read cannot tear down a newer link to the
+            // same host.
+            latestAr = stream.BeginRead(dataBuffer, 0, buffersize, ar => Post(new CGMsgHandler.EventMsg(() => handleData(ar))), dataBuffer);
         }
 
         /// <summary>
