@@ -371,17 +371,17 @@ namespace ACE.Registry
                 return;
             // Opened writable because the Connections subtree is deleted and recreated, and the
             // sync stamp is written, under this key.
-            RegistryKey hkCUConn = currentUser.OpenSubKey(CGRegistry.KEY_PROD_ROOT, true);
-            RegistryKey hSubKeyConnCU = hkCUConn.OpenSubKey(CGRegistry.KEY_CONN_NAME);
+            RegistryKey hkCUProdRoot = currentUser.OpenSubKey(CGRegistry.KEY_PROD_ROOT, true);
+            RegistryKey hSubKeyConnCU = hkCUProdRoot.OpenSubKey(CGRegistry.KEY_CONN_NAME);
 
             // Delete any old copied connections
             if (hSubKeyConnCU != null)
             {
                 hSubKeyConnCU.Close();
                 // The read handle is closed before deleting the tree it points into.
-                hkCUConn.DeleteSubKeyTree(CGRegistry.KEY_CONN_NAME);
+                hkCUProdRoot.DeleteSubKeyTree(CGRegistry.KEY_CONN_NAME);
             }
-            RegistryKey newConnCU = hkCUConn.CreateSubKey(CGRegistry.KEY_CONN_NAME);
+            RegistryKey newConnCU = hkCUProdRoot.CreateSubKey(CGRegistry.KEY_CONN_NAME);
 
             // Copy each connection
             foreach (string connName in hkLMConn.GetSubKeyNames())
@@ -420,11 +420,11 @@ namespace ACE.Registry
             newConnCU.SetValue(CGRegistry.VALUE_DEFAULT_CONNECTION, defaultConnection);
 
             // Save latest local machine update
-            hkCUConn.SetValue(CGRegistry.VALUE_LATEST_SYNC_TIMESTAMP, latestUpdate);
+            hkCUProdRoot.SetValue(CGRegistry.VALUE_LATEST_SYNC_TIMESTAMP, latestUpdate);
 
             hkLMConn.Close();
             newConnCU.Close();
-            hkCUConn.Close();
+            hkCUProdRoot.Close();
         }
 
         /// <summary>
@@ -530,11 +530,11 @@ namespace ACE.Registry
             logSettingCurrentUser.Close();
 
             // Save latest local machine update
-            RegistryKey hkCUConn = currentUser.OpenSubKey(CGRegistry.KEY_PROD_ROOT, true);
+            RegistryKey hkCUProdRoot = currentUser.OpenSubKey(CGRegistry.KEY_PROD_ROOT, true);
             // Each single-value copy also updates the sync stamp, so filling one missing value
             // marks the user as synced to the current machine stamp.
-            hkCUConn.SetValue(CGRegistry.VALUE_LATEST_SYNC_TIMESTAMP, latestUpdate);
-            hkCUConn.Close();
+            hkCUProdRoot.SetValue(CGRegistry.VALUE_LATEST_SYNC_TIMESTAMP, latestUpdate);
+            hkCUProdRoot.Close();
         }
     }
 
