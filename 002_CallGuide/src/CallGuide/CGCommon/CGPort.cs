@@ -55,9 +55,7 @@ namespace ACE.CGCommon
                 // thread answers or Timeout runs out.
                 Request<object, bool> r = new Request<object, bool>(doGetConnected, this, Timeout);
                 Post(r);
-                bool ok = r.GetResult();
-
-                return ok;
+                return r.GetResult();
             }
         }
 
