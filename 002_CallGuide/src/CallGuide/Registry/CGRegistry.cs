@@ -129,12 +129,12 @@ namespace ACE.Registry
             // colons in any culture. Any other form throws here, inside the type initializer.
             DateTime lastUpdateDT = DateTime.ParseExact(lastUpdate, "yyyyMMdd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 
-            bool updateDone = false;
+            bool updateNeeded = false;
             if (rkCurrent == null)
             {
                 rkCurrent = currentUser.CreateSubKey(KEY_PROD_ROOT);
                 rkCurrent.Close();
-                updateDone = true;
+                updateNeeded = true;
             }
             else
             {
@@ -146,16 +146,16 @@ namespace ACE.Registry
                     DateTime lastSyncDT = DateTime.ParseExact(lastSync, "yyyyMMdd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                     if (lastUpdateDT > lastSyncDT)
                     {
-                        updateDone = true;
+                        updateNeeded = true;
                     }
                 }
                 else
                 {
-                    updateDone = true;
+                    updateNeeded = true;
                 }
             }
 
-            if(updateDone)
+            if(updateNeeded)
             {
                 CopyConnections(lastUpdate);
                 CopyLogSetting(VALUE_LOGFILEPATH, lastUpdate);
