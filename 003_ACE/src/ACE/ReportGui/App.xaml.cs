@@ -31,7 +31,7 @@ namespace ACE.ReportGui
             object sender, DispatcherUnhandledExceptionEventArgs eventArgs)
         {
             string message;
-            int errorCode = 24000;
+            int errorCode = CGException.ERROR_NUM_unCategorized;
 
             CGException cgexception = eventArgs.Exception as CGException;
 
