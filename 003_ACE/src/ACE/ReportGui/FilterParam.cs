@@ -115,10 +115,8 @@ namespace ACE.ReportGui
             Init();
         }
 
-        public FilterParam(Term termArg, ParamType type, bool isOrgAreaReport, Window owner)
+        public FilterParam(Term term, ParamType type, bool isOrgAreaReport, Window owner)
         {
-            Term term = termArg;
-
             Term = term;
             Type = type;
             IsOrgAreaReport = isOrgAreaReport;
