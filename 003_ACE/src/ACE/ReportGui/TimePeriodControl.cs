@@ -113,8 +113,8 @@ namespace ACE.ReportGui
             {
                 return;
             }
-            PeriodItem tmp = (PeriodItem)cbRef.SelectedItem;
-            GuiTools.TimePeriodType periodType = tmp.PeriodType;
+            PeriodItem item = (PeriodItem)cbRef.SelectedItem;
+            GuiTools.TimePeriodType periodType = item.PeriodType;
             if (periodType == GuiTools.TimePeriodType.absolute)
             {
                 // Show edit fields
@@ -179,10 +179,10 @@ namespace ACE.ReportGui
                 case GuiTools.TimePeriodType.absolute:
                     try
                     {
-                        AbsoluteTimePeriod tmp = new AbsoluteTimePeriod(timeUnit, tbRef.Text);
+                        AbsoluteTimePeriod period = new AbsoluteTimePeriod(timeUnit, tbRef.Text);
                         // A period longer than the allowed days gives null, the same result as
                         // text that cannot be parsed.
-                        return CheckMaxDays(tmp) ? tmp : null;
+                        return CheckMaxDays(period) ? period : null;
                     }
                     catch
                     {
@@ -270,8 +270,8 @@ namespace ACE.ReportGui
         public GuiTools.TimePeriodType GetPeriodType()
         {
             // Throws if nothing is selected, for example after ClearControl.
-            PeriodItem tmp = (PeriodItem)cbRef.SelectedItem;
-            return tmp.PeriodType;
+            PeriodItem item = (PeriodItem)cbRef.SelectedItem;
+            return item.PeriodType;
         }
 
         /// <summary>
