@@ -197,17 +197,17 @@ namespace ACE.ReportGui
                     // jobs in ascending order.
                     case JobColumn.Receiver:
                         // Sort on receiver and then jobName
-                        String a = String.Empty;
-                        String b = String.Empty;
+                        String receiverX = String.Empty;
+                        String receiverY = String.Empty;
                         if (jx.ExportParameters is EmailExportParameters)
                         {
-                            a = ((EmailExportParameters)jx.ExportParameters).EmailToList;
+                            receiverX = ((EmailExportParameters)jx.ExportParameters).EmailToList;
                         }
                         if (jy.ExportParameters is EmailExportParameters)
                         {
-                            b = ((EmailExportParameters)jy.ExportParameters).EmailToList;
+                            receiverY = ((EmailExportParameters)jy.ExportParameters).EmailToList;
                         }
-                        if (a == b)
+                        if (receiverX == receiverY)
                         {
                             // If the receivers are the same compare the job names
                             return CompareGuiName(jx.GuiName, jy.GuiName);
@@ -215,7 +215,7 @@ namespace ACE.ReportGui
                         else
                         {
                             // else sort on receiver
-                            return sortDirection * CompareStrings(a, b);
+                            return sortDirection * CompareStrings(receiverX, receiverY);
                         }
                     // Nullable equality makes two never-run jobs equal, so they fall back to the
                     // job name.
