@@ -541,7 +541,7 @@ namespace ACE.ReportGui {
 
             arr = version.Split(delimiterChars);
             str = arr[0] + "." + arr[1];
-            return str.Replace("  ", string.Empty); ;
+            return str.Replace("  ", string.Empty);
         }
 
         private void menuItemOpen_Click(object sender, RoutedEventArgs e) {

@@ -246,7 +246,7 @@ namespace ACE.ReportGui
             {
                 if(tp.PeriodType == tpType)
                 {
-                    return row; ;
+                    return row;
                 }
                 row++;
             }
