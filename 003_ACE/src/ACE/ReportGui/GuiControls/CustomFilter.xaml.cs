@@ -219,19 +219,19 @@ namespace ACE.ReportGui.GuiControls
                     // exception message.
                     switch (rex.ErrorCode)
                     {
-                        case 24023:
+                        case ReportExcelException.ERROR_NUM_excelNotInstalled:
                             MessageBox.Show(CGException.Format(ReportLanguage.WSFILTER_EXCEL_NOT_INSTALLED_TEXT, rex.ErrorCode));
                             break;
 
-                        case 24024:
+                        case ReportExcelException.ERROR_NUM_excelDisplayError:
                             MessageBox.Show(ReportLanguage.WSFILTER_EXCEL_DISPLAY_ERROR + rex.Message);
                             break;
 
-                        case 24025:
+                        case ReportExcelException.ERROR_NUM_excelCreateOnDiskError:
                             MessageBox.Show(CGException.Format(ReportLanguage.WSFILTER_EXCEL_CREATE_ON_DISK_ERROR, rex.ErrorCode));
                             break;
 
-                        case 24026:
+                        case ReportExcelException.ERROR_NUM_excelNoDataToDisplay:
                             MessageBox.Show(CGException.Format(ReportLanguage.OPEN_REPORT_ReportHasNoRecords_TEXT, rex.ErrorCode));
                             break;
 
@@ -244,11 +244,11 @@ namespace ACE.ReportGui.GuiControls
                 {
                     switch (lex.ErrorCode)
                     {
-                        case 24008:
+                        case LoginException.ERROR_NUM_verifyStatDatabaseOtherError:
                             MessageBox.Show(CGException.Format(ReportLanguage.LOGIN_STATDBOTHERERROR, lex.ErrorCode));
                             break;
 
-                        case 24022:
+                        case LoginException.ERROR_NUM_verifyStatDatabaseTooOld:
                             MessageBox.Show(CGException.Format(ReportLanguage.LOGIN_STATDBTOOOLD, lex.ErrorCode));
                             break;
 
