@@ -120,7 +120,7 @@ namespace ACE.ReportGui.GuiControls
 				TailoredReport tr = rptStatColl.GetTailoredReport();
 				// Edits go to a clone so that closing without saving leaves the collection's
 				// report unchanged.
-				currentReport = (TailoredReport)tr.Clone();
+				currentReport = tr.Clone();
 				SelectCurrentReport();
 			}
 
@@ -892,7 +892,7 @@ namespace ACE.ReportGui.GuiControls
 			}
 			// A new formula starts with the format whose DbName is "none" and as not validated, so
 			// it cannot count as complete until text is entered.
-			formulaBeingChanged = new TailoredReportSimpleFormula(Properties.ReportLanguage.NEW_FORMULA_DEFAULT_NAME_TEXT, currentReport.StatCollection, DbPort.DbCache.AllFormulaFormats.Find(ff => ff.DbName == "none") as FormulaFormat);
+			formulaBeingChanged = new TailoredReportSimpleFormula(Properties.ReportLanguage.NEW_FORMULA_DEFAULT_NAME_TEXT, currentReport.StatCollection, DbPort.DbCache.AllFormulaFormats.Find(ff => ff.DbName == "none"));
 			formulaBeingChanged.ValidatedOk = false;
 			ObservableCollection<TailoredReportFormula> formulaCollection = listBoxFormulas.ItemsSource as ObservableCollection<TailoredReportFormula>;
 			formulaCollection.Insert(idxTo, formulaBeingChanged);
@@ -1195,12 +1195,12 @@ namespace ACE.ReportGui.GuiControls
 
 			CodeGenerator cg = new CodeGenerator(myTRF, currentReport.Groupings);
 			TailoredReportComplexFormula trcf = new TailoredReportComplexFormula(myTRF.GuiDescription, cg.GenerateInternalDetailCode(), cg.GenerateInternalGroupingCode(), cg.GenerateInternalSummaryCode(), currentReport.StatCollection);
-			formulaCollection.Remove(myTRF as TailoredReportFormula);
-			formulaCollection.Insert(selIndex, trcf as TailoredReportFormula);
+			formulaCollection.Remove(myTRF);
+			formulaCollection.Insert(selIndex, trcf);
 			listBoxFormulas.SelectedIndex = selIndex;
 
 			currentReport.Formulas = new List<TailoredReportFormula>(formulaCollection);
-			formulaBeingChanged = trcf as TailoredReportFormula;
+			formulaBeingChanged = trcf;
 			UpdateFormulaDetailsGUI();
 			EvaluateSave();
 
