@@ -529,10 +529,10 @@ namespace ACE.ReportGui.GuiControls
                     // True when the tailored report is not global. Delete and Modify need that or
                     // the "statReport" revoke right, and they are never enabled for a builtin
                     // report. Copy and Favorite stay enabled for any tailored report.
-                    bool hasGlobalAccess = !(reportOrStatColl.GetTailoredReport().Global);
+                    bool isPersonal = !(reportOrStatColl.GetTailoredReport().Global);
                     bool isBuiltin = (reportOrStatColl.GetTailoredReport().Builtin);
                     bool hasRevokeAccess = DbCache.AccessFunctions.HasAccessFunction(AccessRight.revoke, "statReport");
-                    if ((hasGlobalAccess || hasRevokeAccess) && !isBuiltin)
+                    if ((isPersonal || hasRevokeAccess) && !isBuiltin)
                     {
                         btnDeleteReport.IsEnabled = true;
                         btnModifyReport.IsEnabled = true;
