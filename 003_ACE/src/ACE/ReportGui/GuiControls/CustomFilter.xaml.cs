@@ -1530,21 +1530,21 @@ namespace ACE.ReportGui.GuiControls
                 return;
             }
 
-            TailoredReport g = sender as TailoredReport;
-            TailoredReport c = currentReport as TailoredReport;
+            TailoredReport savedReport = sender as TailoredReport;
+            TailoredReport shownReport = currentReport as TailoredReport;
 
-            if (g.DbName != c.DbName)
+            if (savedReport.DbName != shownReport.DbName)
             {
                 return;
             }
 
-            tbReportName.Text = c.GuiName;
+            tbReportName.Text = shownReport.GuiName;
 
             if (cbTimeUnit.SelectedItem == null)
             {
                 return;
             }
-            if (g.TimeUnit.DbName == ((TimeUnit)cbTimeUnit.SelectedItem).DbName)
+            if (savedReport.TimeUnit.DbName == ((TimeUnit)cbTimeUnit.SelectedItem).DbName)
             {
                 // the TimeUnit was not changed, quit here:
                 return;
