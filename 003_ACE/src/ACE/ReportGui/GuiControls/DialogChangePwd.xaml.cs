@@ -150,22 +150,22 @@ namespace ACE.ReportGui.GuiControls
     {
       // n.b. the next two statements need to be split out because we have to reset the error text
       SetStatus("");
-      string str1 = pbPassword.Password;
-      string str2 = pbRepeatPassword.Password;
+      string newPassword = pbPassword.Password;
+      string repeatedPassword = pbRepeatPassword.Password;
 
-      byte[] bytes1 = iso8859_1_encoding.GetBytes(str1);
-      byte[] bytes2 = iso8859_1_encoding.GetBytes(str2);
-      string str1b = iso8859_1_encoding.GetString(bytes1);
-      string str2b = iso8859_1_encoding.GetString(bytes2);
+      byte[] newPasswordBytes = iso8859_1_encoding.GetBytes(newPassword);
+      byte[] repeatedPasswordBytes = iso8859_1_encoding.GetBytes(repeatedPassword);
+      string newPasswordRoundTrip = iso8859_1_encoding.GetString(newPasswordBytes);
+      string repeatedPasswordRoundTrip = iso8859_1_encoding.GetString(repeatedPasswordBytes);
 
       // A mismatch after the encode/decode round trip means a character was replaced by a fallback
       // character, for example one outside Latin-1.
-      if ((str1 != str1b) || (str2 != str2b))
+      if ((newPassword != newPasswordRoundTrip) || (repeatedPassword != repeatedPasswordRoundTrip))
       {
         SetStatus(Properties.ReportLanguage.CHANGEPWD_INVALIDCHARS_TEXT, true);
         newPwdValid = false;
       }
-      else if (( str1 != str2) || ( pbPresentPassword.Password == str1))
+      else if (( newPassword != repeatedPassword) || ( pbPresentPassword.Password == newPassword))
       {
         // either they do not match - then just store false and do NOT change the text
         // OR they have the SAME TEXT as the current password. It's illegal, but also no error text (it would be an ugly user experience)
