@@ -224,13 +224,13 @@ namespace ACE.ReportGui.GuiControls
             }
             if (filterParam.FilterIntervalTerm.Include)
             {
-                rb1.IsChecked = true;
-                rb2.IsChecked = false;
+                rbInclude.IsChecked = true;
+                rbExclude.IsChecked = false;
             }
             else
             {
-                rb1.IsChecked = false;
-                rb2.IsChecked = true;
+                rbInclude.IsChecked = false;
+                rbExclude.IsChecked = true;
             }
             tbLowerValue.Text = filterParam.FilterIntervalTerm.LowerValue;
             tbUpperValue.Text = filterParam.FilterIntervalTerm.UpperValue;
@@ -292,7 +292,7 @@ namespace ACE.ReportGui.GuiControls
             // Filter Interval
             if (this.filterParam.FilterIntervalTerm != null)
             {
-                if (rb1.IsChecked == true && rb1.IsChecked != null)
+                if (rbInclude.IsChecked == true && rbInclude.IsChecked != null)
                 {
                     filterParam.FilterIntervalTerm.Include = true;
                 }
