@@ -95,7 +95,7 @@ namespace ACE.ReportGui.GuiControls
         private void dgJobs_Sorting(object sender, DataGridSortingEventArgs e)
         {
             DataGridColumn column = e.Column;
-            IComparer compArea = null;
+            IComparer comparer = null;
             // Marking the event handled stops the default sort, so only the custom comparer set
             // below orders the rows.
             e.Handled = true;
@@ -111,8 +111,8 @@ namespace ACE.ReportGui.GuiControls
             // The column's display index is cast straight to ScheduledJobsComparer.JobColumn.
             // Reordering the grid columns, or letting users move them, changes which field is
             // sorted.
-            compArea = new ScheduledJobsComparer(direction, (ScheduledJobsComparer.JobColumn)(e.Column.DisplayIndex));
-            lcv.CustomSort = compArea;
+            comparer = new ScheduledJobsComparer(direction, (ScheduledJobsComparer.JobColumn)(e.Column.DisplayIndex));
+            lcv.CustomSort = comparer;
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -209,15 +209,15 @@ namespace ACE.ReportGui.GuiControls
 
         private void btAdd_Click(object sender, RoutedEventArgs e)
         {
-            DialogCreateSchedule DialogCreateSchedule = new DialogCreateSchedule(this.mainWindow);
-            DialogCreateSchedule.Owner = mainWindow;
+            DialogCreateSchedule dialog = new DialogCreateSchedule(this.mainWindow);
+            dialog.Owner = mainWindow;
 
-            bool? ret = DialogCreateSchedule.ShowDialog();
+            bool? ret = dialog.ShowDialog();
             // ShowDialog returns null or false when the dialog is closed without confirming. Only
             // a confirmed dialog adds a job.
             if (ret == true && ret != null)
             {
-                currentJob = DialogCreateSchedule.ReportJob;
+                currentJob = dialog.ReportJob;
 
                 dgJobs.RowStyle = (Style)FindResource("DisabledStyle");
                 // The new job is put into the grid and opened for editing at once, with the other
@@ -1012,10 +1012,10 @@ namespace ACE.ReportGui.GuiControls
                 // Repeat
                 else
                 {
-                    ScheduleDayType tmpSchedule;
+                    ScheduleDayType dayType;
                     if (rbDaily.IsChecked == true)
                     {
-                        tmpSchedule = new DailyScheduleDayType();
+                        dayType = new DailyScheduleDayType();
                     }
                     else if (rbWeekly.IsChecked == true)
                     {
@@ -1037,11 +1037,11 @@ namespace ACE.ReportGui.GuiControls
                         if (cbSunday.IsChecked == true)
                         { wdsdt.WeekDays.Add(ScheduleWeekDays.SUNDAY); }
 
-                        tmpSchedule = wdsdt;
+                        dayType = wdsdt;
                     }
                     else
                     {
-                        tmpSchedule = new NumberedDaysScheduleDayType(tbNumberedDays.Text);
+                        dayType = new NumberedDaysScheduleDayType(tbNumberedDays.Text);
                     }
 
                     int dayRepetition;
@@ -1074,7 +1074,7 @@ namespace ACE.ReportGui.GuiControls
                         lastDate,
                         tpStartTimeInDay.SelectedTime,
                         stopTimeInDay,
-                        tmpSchedule,
+                        dayType,
                         dayRepetition);
                 }
             }
@@ -1158,15 +1158,15 @@ namespace ACE.ReportGui.GuiControls
             cvFile.Visibility = Visibility.Hidden;
             cvEmail.Visibility = Visibility.Visible;
 
-            ReportJob tmpJob;
+            ReportJob job;
             if (editInProgress)
-            { tmpJob = clonedJob; }
+            { job = clonedJob; }
             else
-            { tmpJob = currentJob; }
+            { job = currentJob; }
 
             // With no job, or a standard layout, the full e-mail list is offered. Other layouts
             // get only the graphic format.
-            if (tmpJob == null || tmpJob.Report.GetLayoutType() == LayoutType.STANDARD)
+            if (job == null || job.Report.GetLayoutType() == LayoutType.STANDARD)
             {
                 ReportExportFormatTextMapping selectedItem = cbExportFormat.SelectedItem as ReportExportFormatTextMapping;
 
@@ -1197,13 +1197,13 @@ namespace ACE.ReportGui.GuiControls
             cvEmail.Visibility = Visibility.Hidden;
             cvFile.Visibility = Visibility.Visible;
 
-            ReportJob tmpJob;
+            ReportJob job;
             if (editInProgress)
-            { tmpJob = clonedJob; }
+            { job = clonedJob; }
             else
-            { tmpJob = currentJob; }
+            { job = currentJob; }
 
-            if (tmpJob == null || tmpJob.Report.GetLayoutType() == LayoutType.STANDARD)
+            if (job == null || job.Report.GetLayoutType() == LayoutType.STANDARD)
             {
                 ReportExportFormatTextMapping selectedItem = cbExportFormat.SelectedItem as ReportExportFormatTextMapping;
 
