@@ -55,9 +55,9 @@ namespace ACE.ReportGui.GuiControls
 		private void WorkspaceCreate_SizeChanged(object sender, SizeChangedEventArgs e)
 		{
 			int sbwidth = 20;
-			double margin = this.RenderSize.Width - sbwidth;
+			double maxWidth = this.RenderSize.Width - sbwidth;
 
-			spReportWorkspace.MaxWidth = margin;
+			spReportWorkspace.MaxWidth = maxWidth;
 		}
 
 		private void InitWindow()
@@ -553,8 +553,8 @@ namespace ACE.ReportGui.GuiControls
 			}
 			catch (StoredProcedureException spe)
 			{
-				string ex = string.Format(Properties.ReportLanguage.ERROR_SAVING_REPORT_FMT, StoredProcedureReturnStatusText.MapToText(spe));
-				MessageBox.Show(ex, "", MessageBoxButton.OK, MessageBoxImage.Hand);
+				string message = string.Format(Properties.ReportLanguage.ERROR_SAVING_REPORT_FMT, StoredProcedureReturnStatusText.MapToText(spe));
+				MessageBox.Show(message, "", MessageBoxButton.OK, MessageBoxImage.Hand);
 				buttonChange.IsEnabled = true;
 
 			}
