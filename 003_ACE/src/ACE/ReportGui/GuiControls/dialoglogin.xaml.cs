@@ -42,8 +42,8 @@ namespace ACE.ReportGui.GuiControls {
          if (connection == null) {
             if (CGRegistry.Connections.AllConnections.Count > 0) {
                SetStatus(CGException.Format(ReportLanguage.LOGIN_NO_DEFAULT_CONN_TEXT, ErrorCode.LOGIN_NO_DEFAULT_CONN) + ". " + ReportLanguage.SELECT_CONNECTION_TEXT, true);
-               var l = from c in CGRegistry.Connections.AllConnections select c.Name;
-               lbConnections.ItemsSource = l;
+               var connectionNames = from c in CGRegistry.Connections.AllConnections select c.Name;
+               lbConnections.ItemsSource = connectionNames;
                lbConnections.Visibility = Visibility.Visible;
                lbConnections.UpdateLayout();
             } else { SetStatus(CGException.Format(ReportLanguage.LOGIN_NOCONNECTIONS_TEXT, ErrorCode.LOGIN_NOCONNECTIONS), true); }
