@@ -104,12 +104,12 @@ namespace ACE.ReportGui.GuiControls
       {
         if (Tokenizer.TokenizedData[CurrentPos].Kind != TimeTokenKind.EOF)
         {
-          int Temp = CurrentPos + 1;
-          while (Tokenizer.TokenizedData[Temp].Kind != TimeTokenKind.EOF)
+          int index = CurrentPos + 1;
+          while (Tokenizer.TokenizedData[index].Kind != TimeTokenKind.EOF)
           {
-            Temp++;
+            index++;
           }
-          return Tokenizer.TokenizedData[Temp];
+          return Tokenizer.TokenizedData[index];
         }
         return Tokenizer.TokenizedData[CurrentPos];
       }
