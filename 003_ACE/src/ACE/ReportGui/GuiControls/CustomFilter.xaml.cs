@@ -1454,8 +1454,7 @@ namespace ACE.ReportGui.GuiControls
             }
 
             TimeUnit tu = (TimeUnit)cbTimeUnit.SelectedItem;
-            TimePeriod tp = currentTimePeriod.MakeTimePeriod(tu);
-            return tp;
+            return currentTimePeriod.MakeTimePeriod(tu);
         }
 
         private string MakeTimePeriodTooltip()

@@ -370,15 +370,13 @@ namespace ACE.ReportGui.GuiControls
             if (filterParam.Term.DbName == "interval_start_dayofweek")
             {
                 // hier nicht sortieren, es ist schon richtig über das Bindingset sortiert
-                List<MyListBoxItem> result = items.Select(i => i).ToList();
-                return result;
+                return items.Select(i => i).ToList();
             }
             else
             {
                 // Labels are ordered with the default string comparison, so numbers sort as text:
                 // for example, "10" comes before "9".
-                List<MyListBoxItem> result = items.OrderBy(i => i.Label).ToList();
-                return result;
+                return items.OrderBy(i => i.Label).ToList();
             }
         }
 
@@ -393,8 +391,7 @@ namespace ACE.ReportGui.GuiControls
             {
                 orgAreas = DbCache.ReportAccessAreas.ReportDirectOrImplicitExistingOrgAreas();
             }
-            List<string> names = orgAreas.Select(o => o.GuiName).ToList();
-            return names;
+            return orgAreas.Select(o => o.GuiName).ToList();
         }
 
         private List<string> GetHistoricOrgAreas()
