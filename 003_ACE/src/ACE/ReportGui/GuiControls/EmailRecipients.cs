@@ -17,7 +17,7 @@ namespace ACE.ReportGui.GuiControls
       var addresses = sRecipients.Split(';');
       for (int i = 0; i < addresses.Length; i++)
       {
-        if ((string.IsNullOrEmpty(addresses[i].ToString().Trim()) || !IsValidEmailAddress(addresses[i].ToString().Trim())))
+        if ((string.IsNullOrEmpty(addresses[i].Trim()) || !IsValidEmailAddress(addresses[i].Trim())))
         {
           return false;
         }
