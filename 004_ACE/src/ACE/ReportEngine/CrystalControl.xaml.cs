@@ -325,12 +325,12 @@ namespace ACE.ReportEngine
 				int iCount = tailoredReport.Formulas.Count();
 				if (iCount > tailoredReport.Layout.MaxFormulas)
 				{
-					iCount = (int)tailoredReport.Layout.MaxFormulas;
+					iCount = tailoredReport.Layout.MaxFormulas;
 				}
 				
 				if (iCount > 0)
 				{
-					int iWidth = (int)(tailoredReport.Layout.MaxWidth / iCount);
+					int iWidth = tailoredReport.Layout.MaxWidth / iCount;
 					int iFieldWidth = iWidth - 120;
 					bool bAllowGrow = tailoredReport.WideColumns;
 
@@ -572,7 +572,7 @@ namespace ACE.ReportEngine
 			// The formula is found through the report client document's definition, but it is
 			// edited through the engine's DataDefinition at the same index. This returns null if
 			// no formula has that name.
-			Fields formulaFields = (Fields)CrystalDocument.ReportClientDocument.DataDefController.DataDefinition.FormulaFields;
+			Fields formulaFields = CrystalDocument.ReportClientDocument.DataDefController.DataDefinition.FormulaFields;
 
 			int lPos = formulaFields.Find(fieldName, CrFieldDisplayNameTypeEnum.crFieldDisplayNameFormula, CeLocale.ceLocaleUserDefault);
 
