@@ -176,16 +176,16 @@ namespace ACE.ReportEngine
 		{
 			get
 			{
-				string timeUnit = "";
+				string spName = "";
 				foreach (StatCollectionUnit unit in Report.StatCollection.Units)
 				{
 					if (unit.TimeUnit == TimeUnit)
 					{
-						timeUnit = unit.SpName;
+						spName = unit.SpName;
 						break;
 					}
 				}
-				return timeUnit;
+				return spName;
 			}
 		}
 
@@ -257,12 +257,12 @@ namespace ACE.ReportEngine
 			CrystalDocument.VerifyDatabase();
 			CrystalDocument.Refresh();
 
-			bool bFirstGroup = false;
+			bool bAfterFirstGroup = false;
 			Grouping.Clear();
 			GroupingTerms.Clear();
 			foreach (Term term in tailoredReport.Groupings)
 			{
-				if (bFirstGroup)
+				if (bAfterFirstGroup)
 				{
 					// Grouping values are joined into one text formula with " / " between them.
 					// The terms for the caption are joined with ", ".
@@ -273,7 +273,7 @@ namespace ACE.ReportEngine
 				Grouping.Append(CrystalTermString(term));
 				Grouping.Append(")");
 				GroupingTerms.Append(term.GuiName);
-				bFirstGroup = true;
+				bAfterFirstGroup = true;
 			}
 
 			if (Report.StatCollection.Terms.Find(t => (t.DbName == "time_ready")) != null)
@@ -818,18 +818,18 @@ namespace ACE.ReportEngine
 										paramFilter.Append(",");
 									}
 
-									StringBuilder sb1 = new StringBuilder(value);
-									sb1.Replace(@"\", @"\\");
-									sb1.Replace("~", "\\~");
+									StringBuilder escapedValue = new StringBuilder(value);
+									escapedValue.Replace(@"\", @"\\");
+									escapedValue.Replace("~", "\\~");
 
-									paramOutput.Append(sb1.ToString());
-									// Despite its name, bNumeric is true for string terms. Only
-									// those values are quoted inside the Crystal "in [...]" list.
-									bool bNumeric = filterValuesTerm.Term.TermDatatype == TermDataType.String;
-									if (bNumeric)
+									paramOutput.Append(escapedValue.ToString());
+									// Only values of string terms are quoted inside the Crystal
+									// "in [...]" list.
+									bool bQuoted = filterValuesTerm.Term.TermDatatype == TermDataType.String;
+									if (bQuoted)
 										paramFilter.Append("\"");
 									paramFilter.Append(value);
-									if (bNumeric)
+									if (bQuoted)
 										paramFilter.Append("\"");
 									partlyComplete = true;
 								}
@@ -1003,16 +1003,16 @@ namespace ACE.ReportEngine
 				}
 				else if (formulaField.FormulaName.Length >= 8 && formulaField.FormulaName.Substring(0, 7) == "{@Field")
 				{
-					Term tmpTerm = null;
+					Term fieldTerm = null;
 					string fieldName = formulaField.Text;
 					if (fieldName != null && fieldName != "")
 					{
 						fieldName = fieldName.Replace("\"", "");
 						fieldName = fieldName.Replace("\r\n", "");
-						tmpTerm = DbPort.DbCache.AllTerms.Find(t => t.DbName == fieldName);
-						if (tmpTerm != null)
+						fieldTerm = DbPort.DbCache.AllTerms.Find(t => t.DbName == fieldName);
+						if (fieldTerm != null)
 						{
-							formulaField.Text = CrystalString(tmpTerm.GuiName);
+							formulaField.Text = CrystalString(fieldTerm.GuiName);
 						}
 					}
 				}
@@ -1048,9 +1048,9 @@ namespace ACE.ReportEngine
 				SpChunkedResult spResult = DbPort.RunSp(callProc) as SpChunkedResult;
 
 				int n = 0;
-				foreach (MetaItem found in spResult.DataSet)
+				foreach (MetaItem row in spResult.DataSet)
 				{
-					ValueList values = (ValueList)found;
+					ValueList values = (ValueList)row;
 
 					if (n == 0)
 					{
