@@ -187,26 +187,22 @@ namespace ACE.StatTools
 				}
 				else if ((formula.FormulaName.Length >= 8) && (formula.FormulaName.Length <= 9) && (formula.FormulaName.Substring(0, 7) == "Heading"))
 				{
-					string strTemp = formula.FormulaText.Replace("\"", "");
-					formula.FormulaText = strTemp;
+					formula.FormulaText = formula.FormulaText.Replace("\"", "");
 					HeaderList.Add(formula);
 				}
 				else if ((formula.FormulaName.Length >= 5) && (formula.FormulaName.Length <= 6) && (formula.FormulaName.Substring(0, 4) == "Data"))
 				{
-					string strTemp = formula.FormulaText.ToLower();
-					formula.FormulaText = strTemp.Replace(StoredProcedureAffix, "");
+					formula.FormulaText = formula.FormulaText.ToLower().Replace(StoredProcedureAffix, "");
 					DetailList.Add(formula);
 				}
 				else if ((formula.FormulaName.Length >= 4) && (formula.FormulaName.Length <= 5) && (formula.FormulaName.Substring(0, 3) == "Sum"))
 				{
-					string strTemp = formula.FormulaText.ToLower();
-					formula.FormulaText = strTemp.Replace(StoredProcedureAffix, "");
+					formula.FormulaText = formula.FormulaText.ToLower().Replace(StoredProcedureAffix, "");
 					GroupingList.Add(formula);
 				}
 				else if ((formula.FormulaName.Length >= 6) && (formula.FormulaName.Length <= 7) && (formula.FormulaName.Substring(0, 5) == "Total"))
 				{
-					string strTemp = formula.FormulaText.ToLower();
-					formula.FormulaText = strTemp.Replace(StoredProcedureAffix, "");
+					formula.FormulaText = formula.FormulaText.ToLower().Replace(StoredProcedureAffix, "");
 					TotalingList.Add(formula);
 				}
 				else if ((formula.FormulaName.Length >= 6) && (formula.FormulaName.Substring(0, 5) == "Field"))
@@ -272,8 +268,7 @@ namespace ACE.StatTools
 					{
 						// The grouping field name in the Sum formula is replaced with
 						// @groupfields.
-						string strTemp2 = GroupingList[i].FormulaText;
-						GroupingList[i].FormulaText = strTemp2.Replace(Report.Groupings[0].DbName, "@groupfields");
+						GroupingList[i].FormulaText = GroupingList[i].FormulaText.Replace(Report.Groupings[0].DbName, "@groupfields");
 					}
 
 					TailoredReportComplexFormula tailoredReportFormula = new TailoredReportComplexFormula(HeaderList[i].FormulaText, DetailList[i].FormulaText,
