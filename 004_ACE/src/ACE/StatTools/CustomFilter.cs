@@ -45,17 +45,17 @@ namespace ACE.StatTools
 			StoredProcedureAffix = "";
 
 			// Code page 1252 is used to read the file.
-			string[] Filters = File.ReadAllLines(FileName, System.Text.Encoding.GetEncoding(1252));
-			foreach (string str in Filters)
+			string[] lines = File.ReadAllLines(FileName, System.Text.Encoding.GetEncoding(1252));
+			foreach (string line in lines)
 			{
 				if (counter == 1)
 				{
-					StoredProcedureAffix = str;
+					StoredProcedureAffix = line;
 					counter++;
 				}
 				else if (counter > 1)
 				{
-					ValueList.Add(str.Trim());
+					ValueList.Add(line.Trim());
 				}
 			}
 			// An empty file or an empty first line gives noStoredProcedure.
@@ -109,9 +109,9 @@ namespace ACE.StatTools
 						ValueList[counter] = ValueList[counter].Remove(0, 1);
 						ValueList[counter] = ValueList[counter].Remove(ValueList[counter].Length - 1);
 
-						string str = ValueList[counter].Replace("\"", "");
-						string[] strings = str.Split(',');
-						foreach (string name in strings)
+						string valueText = ValueList[counter].Replace("\"", "");
+						string[] names = valueText.Split(',');
+						foreach (string name in names)
 							filterValue.FilterValues.Add(name);
 
 						Filter.FilterTerms.Add(filterValue);
@@ -127,10 +127,10 @@ namespace ACE.StatTools
 
 		public class ParseException : Exception
 		{
-			public ParseException(string str, ParseReturnStatus ret)
+			public ParseException(string infoString, ParseReturnStatus ret)
 				: base(ret.ToString())
 			{
-				InfoString = str;
+				InfoString = infoString;
 				ReturnStatus = ret;
 			}
 			public string InfoString { get; set; }

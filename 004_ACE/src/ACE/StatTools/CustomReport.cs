@@ -166,11 +166,11 @@ namespace ACE.StatTools
 					// is cut, leaving "a" and "b".
 					if (GroupFieldsList.Count == 0)
 					{
-						string strTemp = formula.FormulaText.ToLower();
-						strTemp = strTemp.Replace("{" + StoredProcedureAffix, "");
-						strTemp = strTemp.Replace("}", "");
-						string[] strTempList = strTemp.Split('+');
-						foreach (string strPart in strTempList)
+						string strGroupFields = formula.FormulaText.ToLower();
+						strGroupFields = strGroupFields.Replace("{" + StoredProcedureAffix, "");
+						strGroupFields = strGroupFields.Replace("}", "");
+						string[] strParts = strGroupFields.Split('+');
+						foreach (string strPart in strParts)
 						{
 							CustomFormula subFormula = new CustomFormula();
 							subFormula.FormulaName = "";
@@ -293,10 +293,10 @@ namespace ACE.StatTools
 
 		public class ParseException : Exception
 		{
-			public ParseException(string str, ParseReturnStatus ret)
+			public ParseException(string infoString, ParseReturnStatus ret)
 				: base(ret.ToString())
 			{
-				InfoString = str;
+				InfoString = infoString;
 				ReturnStatus = ret;
 			}
 			public string InfoString { get; set; }
