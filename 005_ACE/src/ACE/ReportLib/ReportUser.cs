@@ -126,18 +126,18 @@ namespace ACE.ReportLib
                 switch (ex.ReturnStatus)
                 {
                     case StoredProcedureReturnStatus.userDoesNotExist:
-                        throw new LoginException(this, "CheckDataSource", 24006);
+                        throw new LoginException(this, "CheckDataSource", LoginException.ERROR_NUM_verifyStatDatabaseUserNotFound);
                     case StoredProcedureReturnStatus.dbTooOld:
-                        throw new LoginException(this, "CheckDataSource", 24022);
+                        throw new LoginException(this, "CheckDataSource", LoginException.ERROR_NUM_verifyStatDatabaseTooOld);
                     case StoredProcedureReturnStatus.serviceMode:
-                        throw new LoginException(this, "CheckDataSource", 24007);
+                        throw new LoginException(this, "CheckDataSource", LoginException.ERROR_NUM_verifyStatDatabaseServiceMode);
                     default:
-                        throw new LoginException(this, "CheckDataSource", 24008);
+                        throw new LoginException(this, "CheckDataSource", LoginException.ERROR_NUM_verifyStatDatabaseOtherError);
                 }
             }
             catch(Exception)
             {
-                throw new LoginException(this, "CheckDataSource", 24008);
+                throw new LoginException(this, "CheckDataSource", LoginException.ERROR_NUM_verifyStatDatabaseOtherError);
             }
         }
 
@@ -146,11 +146,11 @@ namespace ACE.ReportLib
         public void ConnectSrv(Connection conn, string clientType, string clientName)
         {
             if (conn == null)
-                throw new LoginException(this, "ConnectSrv", 24011);
+                throw new LoginException(this, "ConnectSrv", LoginException.ERROR_NUM_noDefaultConnection);
 
             ConnectionPointList cplist = conn.ConnectionPoints;
             if (cplist.Count() == 0)
-                throw new LoginException(this, "ConnectSrv", 14019);
+                throw new LoginException(this, "ConnectSrv", LoginException.ERROR_NUM_noConnectionEndPoints);
 
             if(Connected)
             {
@@ -159,7 +159,7 @@ namespace ACE.ReportLib
                 Connected = false;
             }
 
-            int prioritized_problem = 14003; // No reply
+            int prioritized_problem = LoginException.ERROR_NUM_failedToConnectToAgentServer; // No reply
             while(cplist.Count > 0)
             {
                 ConnectionPointList.ConnectionPoint cp = cplist.Next();
@@ -235,22 +235,22 @@ namespace ACE.ReportLib
             // This situation will be handled as if the 'no reply' situation
             if (newResult == LoginResult.maxConcurrentConn)
             {
-                return 14027;
+                return LoginException.ERROR_NUM_maxConcurrentConn;
             }
             else if (newResult == LoginResult.connectionRefused)
             {
-                if (majorProblem == 14027) return majorProblem; // Keep the worst problem
-                else return 14002;
+                if (majorProblem == LoginException.ERROR_NUM_maxConcurrentConn) return majorProblem; // Keep the worst problem
+                else return LoginException.ERROR_NUM_connectionRefused;
             }
             else if (newResult == LoginResult.protocolVersionNotSupported)
             {
-                if (majorProblem == 14027 || majorProblem == 14002) return majorProblem; // Keep the worst problem
-                else return 14028;
+                if (majorProblem == LoginException.ERROR_NUM_maxConcurrentConn || majorProblem == LoginException.ERROR_NUM_connectionRefused) return majorProblem; // Keep the worst problem
+                else return LoginException.ERROR_NUM_protocolVersionNotSupported;
             }
             else if (newResult == LoginResult.unknownClient)
             {
-                if (majorProblem == 14027 || majorProblem == 14002 || majorProblem == 14028) return majorProblem; // Keep the worst problem
-                else return 14029;
+                if (majorProblem == LoginException.ERROR_NUM_maxConcurrentConn || majorProblem == LoginException.ERROR_NUM_connectionRefused || majorProblem == LoginException.ERROR_NUM_protocolVersionNotSupported) return majorProblem; // Keep the worst problem
+                else return LoginException.ERROR_NUM_unknownClient;
             }
             else
                 throw new ReportException(this, "PrioritizeInitReqResult", "Unknown result from initReq");
@@ -299,7 +299,7 @@ namespace ACE.ReportLib
                         catch (Exception ex)
                         {
                             LogHandler.LogDebug(this, "LoginToSrv", "Exception from ACEOidcClient.dll: " + ex.Message);
-                            throw new LoginException(this, "LoginToSrv", 10003);
+                            throw new LoginException(this, "LoginToSrv", LoginException.ERROR_NUM_openidFailedToGetCode);
                         }
                     }
 
@@ -356,7 +356,7 @@ namespace ACE.ReportLib
                     else
                     {
                         LogHandler.LogError(this, "LoginToSrv", "No reply on registerClient!");
-                        throw new LoginException(this, "LoginToSrv", 14003); // No reply
+                        throw new LoginException(this, "LoginToSrv", LoginException.ERROR_NUM_failedToConnectToAgentServer); // No reply
                     }
                 }
                 else
@@ -365,7 +365,7 @@ namespace ACE.ReportLib
             else
             {
                 LogHandler.LogError(this, "LoginToSrv", "No reply on connectClient!");
-                throw new LoginException(this, "LoginToSrv", 14003); // No reply
+                throw new LoginException(this, "LoginToSrv", LoginException.ERROR_NUM_failedToConnectToAgentServer); // No reply
             }
 
             if (result == LoginResult.pwdSoonToBeExpired)
