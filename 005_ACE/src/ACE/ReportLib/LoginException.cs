@@ -58,10 +58,9 @@ namespace ACE.ReportLib
         /// </summary>
         public static int MapResultToErrorNum(LoginResult lr)
         {
-            LoginResult lc = lr;
             // This value is returned when no case below matches the outcome.
             int i = ERROR_NUM_unCategorized;
-            switch (lc)
+            switch (lr)
             {
                 case LoginResult.noDefaultConnection: i = ERROR_NUM_noDefaultConnection; break;
                 case LoginResult.noConnectionEndPoints: i = ERROR_NUM_noConnectionEndPoints; break;

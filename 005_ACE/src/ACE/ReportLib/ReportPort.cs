@@ -129,9 +129,7 @@ namespace ACE.ReportLib
 
             public virtual Boolean IsValidReply(SrvMsg msg)
             {
-                Boolean res = ReqMsg.IsValidReply(msg);
-                
-                return res;
+                return ReqMsg.IsValidReply(msg);
             }
 
             public virtual Boolean ReplyComplete(SrvMsg msg)

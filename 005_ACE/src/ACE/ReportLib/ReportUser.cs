@@ -170,34 +170,32 @@ namespace ACE.ReportLib
                     InitReqReply reply = SrvPort.sendAndWait(new InitReq(clientType, clientName, conn.EdgeUrlCompanyName)) as InitReqReply;
                     if (reply != null)
                     {
-                        InitReqReply rep = reply;
-
-                        if (!ConnectionPointList.ComparesEqual(conn.ConnectionPoints, rep.ConnectionPoints))
+                        if (!ConnectionPointList.ComparesEqual(conn.ConnectionPoints, reply.ConnectionPoints))
                         {
                             LogHandler.LogDebug(this, "ConnectSrv", "Save new list of connection points in registry");
-                            conn.ConnectionPoints = rep.ConnectionPoints;
+                            conn.ConnectionPoints = reply.ConnectionPoints;
                         }
 
-                        Connected = rep.Success;
+                        Connected = reply.Success;
                         if (Connected)
                         {
                             connectedHost = cp.Adress;
 
-                            OnlineHelpBaseUrl = rep.OnlineHelpBaseUrl;
-                            SsoEnabled = rep.SsoEnabled;
-                            SsoEnforced = rep.SsoEnforced;
-                            EdgeUrlCompanyName = rep.EdgeUrlCompanyName;
-                            SsoAdfsEndpoint = rep.SsoAdfsEndpoint;
-                            SsoCodeChallenge = rep.SsoCodeChallenge;
-                            SsoLoopbackPort = rep.SsoLoopbackPort;
-                            SsoLoopbackPortSpan = rep.SsoLoopbackPortSpan;
-                            SsoLoginTimeout = rep.SsoLoginTimeout;
+                            OnlineHelpBaseUrl = reply.OnlineHelpBaseUrl;
+                            SsoEnabled = reply.SsoEnabled;
+                            SsoEnforced = reply.SsoEnforced;
+                            EdgeUrlCompanyName = reply.EdgeUrlCompanyName;
+                            SsoAdfsEndpoint = reply.SsoAdfsEndpoint;
+                            SsoCodeChallenge = reply.SsoCodeChallenge;
+                            SsoLoopbackPort = reply.SsoLoopbackPort;
+                            SsoLoopbackPortSpan = reply.SsoLoopbackPortSpan;
+                            SsoLoginTimeout = reply.SsoLoginTimeout;
 
                             break; // Successfully connected to server
                         }
 
                         // Connection attempt did not produce a successful connection
-                        LoginResult connectResult = (LoginResult)Enum.Parse(typeof(LoginResult), rep.Result);
+                        LoginResult connectResult = (LoginResult)Enum.Parse(typeof(LoginResult), reply.Result);
                         prioritized_problem = PrioritizeInitReqResult(prioritized_problem, connectResult);
                         LogHandler.LogDebug(this, "ConnectSrv", "Login result was not ok: " + connectResult.ToString());
                     }
