@@ -713,11 +713,11 @@ namespace ACE.ReportLib
         }
 
         /// <summary>
-        /// Adds this job to the shared job cache, which is treated as a List of ReportJob.
+        /// Adds this job to the shared job cache.
         /// </summary>
         protected override void AddToCache()
         {
-            ((List<ReportJob>)DbPort.DbCache.AllJobs).Add(this);
+            DbPort.DbCache.AllJobs.Add(this);
         }
     }
 }
