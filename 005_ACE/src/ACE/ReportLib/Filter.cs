@@ -397,14 +397,14 @@ namespace ACE.ReportLib
         /// </summary>
         protected override void CopyFields(CGObject template)
         {
-            NamedFilter namedReportTemplate = template as NamedFilter;
+            NamedFilter namedFilterTemplate = template as NamedFilter;
             base.CopyFields(template);
             
-            InfoText = namedReportTemplate.InfoText;
-            FilterType = namedReportTemplate.FilterType;
-            CreatorAgentName = namedReportTemplate.CreatorAgentName;
-            CreateTime = namedReportTemplate.CreateTime;
-            LastChangedTime = namedReportTemplate.LastChangedTime;
+            InfoText = namedFilterTemplate.InfoText;
+            FilterType = namedFilterTemplate.FilterType;
+            CreatorAgentName = namedFilterTemplate.CreatorAgentName;
+            CreateTime = namedFilterTemplate.CreateTime;
+            LastChangedTime = namedFilterTemplate.LastChangedTime;
         }
 
         /// <summary>
