@@ -201,12 +201,12 @@ namespace ACE.ReportLib
 			CallSpMsg sp = new CallSpMsg("ReportLegacyGetStoredProcColumns");
 			sp.Params.Add(new Literal(spName));
 
-			MetaList errList = GetDataSet(sp);
+			MetaList columnList = GetDataSet(sp);
 
 			LegacyStoredProc legacyStoredProc = new LegacyStoredProc();
 			legacyStoredProc.SpName = spName;
 			legacyStoredProc.terms = new List<Term>();
-			foreach (KeyValueList row in errList)
+			foreach (KeyValueList row in columnList)
 			{
 				// Matches each returned term_name against DbCache.AllTerms; DbCache is null until
 				// FillDbCache has run, so that must come first.
@@ -275,10 +275,10 @@ namespace ACE.ReportLib
 
         public static void RptSrvJobStartManual(int job_id)
         {
-            CallSpMsg spJobEnable = new CallSpMsg("RptSrvJobStartManual");
-            spJobEnable.Params.Add(new Num(job_id));
+            CallSpMsg spJobStart = new CallSpMsg("RptSrvJobStartManual");
+            spJobStart.Params.Add(new Num(job_id));
 
-            RunSp(spJobEnable);
+            RunSp(spJobStart);
         }
 
         // -------------------------------------------------------------------------------------------
