@@ -1,5 +1,4 @@
 using ACE.InformantAPI;
-using ACE.InformantAPI;
 
 namespace ACE.ReportProtocol
 {
