@@ -106,19 +106,19 @@ namespace ACE.FormulaParser
             }
         }
 
-        public bool IsValidTokens(string tString)
+        public bool IsValidTokens(string text)
         {
             // Null or empty text counts as valid; otherwise any unknown token, or a tokenizer
             // exception, makes it invalid.
-            if (!string.IsNullOrEmpty(tString))
+            if (!string.IsNullOrEmpty(text))
             {
                 try
                 {
-                    FormulaTokenizer localTokenizer = new FormulaTokenizer(tString, FormulaRepresentation.External,
+                    FormulaTokenizer localTokenizer = new FormulaTokenizer(text, FormulaRepresentation.External,
                         StatCollection.Terms);
-                    foreach (Token hToken in localTokenizer.TokenizedData)
+                    foreach (Token token in localTokenizer.TokenizedData)
                     {
-                        if (hToken.Kind == TokenKind.Unknown)
+                        if (token.Kind == TokenKind.Unknown)
                         {
                             return false;
                         }
