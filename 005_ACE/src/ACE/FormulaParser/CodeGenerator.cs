@@ -398,7 +398,7 @@ namespace ACE.FormulaParser
                     }
 
                 default:
-                    StringBuilder temp1 = new StringBuilder();
+                    StringBuilder expandedMacro = new StringBuilder();
 
                     string defaultMacro;
 
@@ -436,7 +436,7 @@ namespace ACE.FormulaParser
                         switch (token.Kind)
                         {
                             case TokenKind.Unknown:
-                                temp1.Append(token.Value);
+                                expandedMacro.Append(token.Value);
                                 break;
 
                             case TokenKind.Term:
@@ -457,10 +457,10 @@ namespace ACE.FormulaParser
                                     switch (rep)
                                     {
                                         case FormulaRepresentation.Internal:
-                                            temp1.Append(FormulaTokenizer.DelimitedName(foreignTermName));
+                                            expandedMacro.Append(FormulaTokenizer.DelimitedName(foreignTermName));
                                             break;
                                         default:
-                                            temp1.Append(FormulaTokenizer.DelimitedName(foreignTerm.GuiName));
+                                            expandedMacro.Append(FormulaTokenizer.DelimitedName(foreignTerm.GuiName));
                                             break;
                                     }
                                 }
@@ -468,7 +468,7 @@ namespace ACE.FormulaParser
                                 {
                                     // Any other term token is emitted delimited as it stands,
                                     // without translating to a display name.
-                                    temp1.Append(FormulaTokenizer.DelimitedName(token.Value));
+                                    expandedMacro.Append(FormulaTokenizer.DelimitedName(token.Value));
                                 }
 
                                 break;
@@ -477,26 +477,26 @@ namespace ACE.FormulaParser
                         token = macroTokenizer.Next();
                     }
 
-                    string temp2;
+                    string formula;
 
                     switch (rep)
                     {
                         case FormulaRepresentation.Internal:
                             // %F is replaced after tokenising, so it works even inside text the
                             // macro tokenizer left as unknown.
-                            temp2 = temp1.ToString().Replace("%F", FormulaTokenizer.DelimitedName(term.DbName));
+                            formula = expandedMacro.ToString().Replace("%F", FormulaTokenizer.DelimitedName(term.DbName));
                             break;
                         default:
-                            temp2 = temp1.ToString().Replace("%F", FormulaTokenizer.DelimitedName(term.GuiName));
+                            formula = expandedMacro.ToString().Replace("%F", FormulaTokenizer.DelimitedName(term.GuiName));
                             break;
                     }
 
                     if (formulaType == FormulaType.Grouping)
                     {
-                        temp2 = temp2.Replace("%G", "{@groupfields}");
+                        formula = formula.Replace("%G", "{@groupfields}");
                     }
 
-                    return temp2;
+                    return formula;
             }
         }
 
